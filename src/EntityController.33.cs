@@ -1,0 +1,133 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Data.Entity;
+using PridaVik.Models;
+using System.IO;
+using System.Net.Mail;
+
+namespace PridaVik.Controllers
+{
+    public partial class EntityController : Controller
+    {
+        private EduDBContainer db = new EduDBContainer();
+
+        public bool DeleteTree(int id)
+        {
+            if (db.Entities.Where(s => s.ParentID == id).Count() > 0)
+            {
+                foreach (var item in db.Entities.Where(s => s.ParentID == id))
+                {
+                    Entity entity = item;
+                    DeleteTree(entity.ID);
+                }
+            }
+
+            string sid = Convert.ToString(id);
+            if (db.Entities.Where(s => s.Name == sid).Where(s => s.Description == "FK").Count() > 0)
+            {
+                foreach (var item in db.Entities.Where(s => s.Name == sid).Where(s => s.Description == "FK"))
+                {
+                    Entity entity = item;
+                    DeleteTree(entity.ID);
+                }
+            }
+
+            Entity entityure = db.Entities.Single(e => e.ID == id);
+
+            if (entityure.Description == "Image" || entityure.Description == "Audio" || entityure.Description == "Video")
+            {
+                string delURL = Server.MapPath("~/Files/" + entityure.Description + "/") + "" + entityure.Name;
+                try { System.IO.File.Delete(delURL); }
+                catch (Exception e) { }
+            }
+            if (entityure.Type == "ParentAccount" || entityure.Type == "CreateAccount")
+            {
+                string suer = Convert.ToString(entityure.ParentID);
+                if (db.Memberships.Where(s => s.Email == suer).Count() > 0)
+                {
+                    Memberships ms = db.Memberships.Where(s => s.Email == suer).First();
+                    Users us2 = db.Users.Where(s => s.UserId == ms.UserId).First();
+                    db.Memberships.DeleteObject(ms);
+                    db.Users.DeleteObject(us2);
+                }
+            }
+
+            db.Entities.DeleteObject(entityure);
+            db.SaveChanges();
+            bool action = true;
+            return action;
+        }
+
+        public ActionResult ChangeVersion(int id)
+        {
+            if (Session["Version"] == null || (string)Session["Version"] == "PC")
+                Session["Version"] = "MB";
+            else
+                Session["Version"] = "PC";
+            return RedirectToAction("Index", new { ID = id, Page = 1 });
+        }
+
+        public ActionResult AddScore(int ParentID, string Type)
+        {
+            ViewBag.ParentID = ParentID;
+            ViewBag.Type = Type;
+            ViewBag.ID = ParentID;
+
+            return View();
+        }
+
+        public ActionResult InitiateSchedule(int id)
+        {
+            ViewBag.ID = id;
+
+            return View();
+        }
+
+        public ActionResult InitiateScheduleDB(int id)
+        {
+            var rs = from s in db.ScheduleDatas
+                     where s.TeacherID == id
+                     select s;
+            foreach (ScheduleData item in rs)
+            {
+                db.ScheduleDatas.DeleteObject(item);
+            }
+            db.SaveChanges();
+            ActionResult test = RedirectToAction("Index", new { ID = id, TeacherOrStudent = "All", Page = 1 });
+            return test;
+        }
+
+        public ActionResult AutoScheduleProcess(int id)
+        {
+            ViewBag.ID = id;
+
+            return View();
+        }
+
+
+        public ActionResult AutoScheduleProcessSys(int id)
+        {
+            ScheduleController test = new ScheduleController();
+            test.AutoScheduleProcess(id);
+            return RedirectToAction("Index", "Schedule", new { ID = id });
+        }
+
+        public ActionResult SelectCourse(int id, String Type)
+        {
+            return RedirectToAction("Index", "SelectCourse", new { ID = id });
+        }
+
+        public ActionResult SelectCourseTeacher(int id, String Type)
+        {
+            return RedirectToAction("Index", "SelectCourseTeacher", new { ID = id });
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            db.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+}
