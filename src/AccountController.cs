@@ -51,7 +51,7 @@ namespace PridaVik.Controllers
                         EntityDic d = db.EntityDics.Where(s => s.Type == e.Type).First();
                         if (d == null)
                         {
-                            return RedirectToAction("ErrPage", "Entity", new { Message = "未找到相应的用户或者该用户已经被注销！" });
+                            return RedirectToAction("ErrPage", "Entity", new { Msg = "未找到相应的用户或者该用户已经被注销！" });
                         }
 
                         string productReturnString = "";
@@ -82,7 +82,7 @@ namespace PridaVik.Controllers
                             catch (Exception)
                             {
                                 db.Dispose();
-                                return RedirectToAction("ErrPage", "Entity", new { Message = "系统无法访问彩蝶服务器，请确认您的服务器能访问外网，或请访问 www.solterio.com 和技术支持联系！" });
+                                return RedirectToAction("ErrPage", "Entity", new { Msg = "系统无法访问彩蝶服务器，请确认您的服务器能访问外网，或请访问 www.solterio.com 和技术支持联系！" });
                             }
 
                             if (productReturnString.Substring(0, 1) == "0")
@@ -94,12 +94,12 @@ namespace PridaVik.Controllers
 
                             if (productReturnString.Substring(0, 1) == "-")
                             {
-                                return RedirectToAction("ErrPage", "Entity", new { Message = "系统授权期已过期暂停使用，请访问 www.solterio.com 和技术支持联系！" });
+                                return RedirectToAction("ErrPage", "Entity", new { Msg = "系统授权期已过期暂停使用，请访问 www.solterio.com 和技术支持联系！" });
                             }
 
                             if (productReturnString.Substring(0, 1) != "9")
                             {
-                                return RedirectToAction("ErrPage", "Entity", new { Message = "系统无法访问彩蝶服务器，请确认您的服务器能访问外网，或请访问 www.solterio.com 和技术支持联系！" });
+                                return RedirectToAction("ErrPage", "Entity", new { Msg = "系统无法访问彩蝶服务器，请确认您的服务器能访问外网，或请访问 www.solterio.com 和技术支持联系！" });
                             }
                         }
 
@@ -113,13 +113,13 @@ namespace PridaVik.Controllers
                         if (e.Type == "SchoolAdmin" || e.Type == "TeachingAffairAdmin")
                         {
                             return RedirectToAction("Index", "Entity", 
-                                new { ParentID = 8, Type = "All", PageID = 1, 
-                                    ReturnMessage = "本系统已获取授权使用期： " + productReturnString.Substring(5,productReturnString.Length-5)});
+                                new { id = 8, Type = "All", Page = 1, 
+                                    Msg = "本系统已获取授权使用期： " + productReturnString.Substring(5,productReturnString.Length-5)});
                         }
                         else
                         {
                             return RedirectToAction("Index", "Entity", 
-                               new { ParentID = 8, Type = "All", PageID = 1 }); 
+                               new { id = 8, Type = "All", Page = 1 }); 
                         }
                     }
                 }
@@ -189,7 +189,7 @@ namespace PridaVik.Controllers
                     e.AuthorID = e.ID; //所属，暂时设置和userid相同
 
                     db.Entities.Attach(e);
-                    db.ObjectStateManager.ChangeObjectState(e, System.Data.EntityState.Modified);
+                    db.ObjectStateManager.ChangeObjectState(e, System.Data.Entity.EntityState.Modified);
                     db.SaveChanges();
 
                     //操作系统内添加新用户代码结束
@@ -203,7 +203,7 @@ namespace PridaVik.Controllers
                     m.Email = Convert.ToString(e.ID); //email未添加下载授权
 
                     db.Memberships.Attach(m);
-                    db.ObjectStateManager.ChangeObjectState(m, System.Data.EntityState.Modified);
+                    db.ObjectStateManager.ChangeObjectState(m, System.Data.Entity.EntityState.Modified);
                     db.SaveChanges();
 
                     //操作业务系统
@@ -227,7 +227,7 @@ namespace PridaVik.Controllers
                     Session.Clear(); //为确保跨用户登录正常登录、跳转
 
                     return RedirectToAction("Index", "Entity",
-                        new { ParentID = e.ID, Type = "All", PageID = 1 });
+                        new { id = e.ID, Type = "All", Page = 1 });
                 }
                 else
                 {

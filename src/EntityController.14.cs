@@ -10,8 +10,6 @@ namespace PridaVik.Controllers
 {   
     public partial class EntityController : Controller
     {
-        private EduDBContainer db = new EduDBContainer();
-         
         [AllowAnonymous] 
         public ViewResult ListReply(int ParentID, string Type, int Page, int toID)
         {

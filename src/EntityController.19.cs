@@ -7,7 +7,7 @@ namespace PridaVik.Controllers
     using System.Web.UI;
     using System.Linq.Expressions;
     using System.Web.UI.WebControls;
-    using System.Data.Objects;
+    using System.Data.Entity.Core.Objects;
     using PridaVik.Models;
     using System.Web.Mvc;
     using System.Reflection.Emit;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using PridaVik.Models;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 
 
 namespace PridaVik.Controllers

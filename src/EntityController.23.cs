@@ -3,12 +3,12 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Data;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Data.Entity;
 using PridaVik.Models;
 using System.Data.Common;
 using System.Timers;
-using System.Data.Objects.SqlClient;
+using System.Data.Entity.SqlServer;
 using System.Security.Cryptography;
 
 
@@ -177,6 +177,18 @@ namespace PridaVik.Controllers
                 }
             }
             return path;
+        }
+
+        /// <summary>
+        /// 导航路径：从 id 向上 depth 层的链接，根（1）以下为止
+        /// </summary>
+        public string GetNavPath(int id, int depth, string Type)
+        {
+            if (id <= 1 || depth <= 0) return "";
+            Entity e = getEntity(id);
+            string Name = e.Description == "FK" ? GetOrgName(e.Name) : e.Name;
+            return GetNavPath(e.ParentID, depth - 1, getEntity(e.ParentID).Type)
+                + "<li><a href='/Entity/Index/" + id + "?Type=All&Page=1'>" + Name + "</a></li>";
         }
     }
 }

@@ -9,9 +9,8 @@ using System.Data.SqlClient;
 
 namespace PridaVik.Controllers
 {
-    public class EntityController : Controller
+    public partial class EntityController : Controller
     {
-        private EduDBContainer db = new EduDBContainer();
         [AllowAnonymous]
         public bool InitSession()
         {

@@ -12,12 +12,12 @@ using System.Management;
 using MvcPaging;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Web.UI.WebControls.WebParts;
 using System.Net.Mail;
 using System.Security.Cryptography;
 using Npgsql;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Data;
 
 namespace PridaVik.Controllers

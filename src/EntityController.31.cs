@@ -118,6 +118,39 @@ namespace PridaVik.Controllers
             }
             return ok;
         }
+        // R 为空时人人可读；否则按 hasRight 判断
+        public Boolean toRead(int id, string Type, string R)
+        {
+            if (R == null) return true;
+            return hasRight(getEntity(id), R);
+        }
+
+        // 访客、W 为空或 W=“System”时不可写；否则按 hasRight 判断
+        public Boolean toWrite(Entity entity, EntityDic dic)
+        {
+            if ((int)Session["UserID"] == 0 || dic.W == null || dic.W == "System") return false;
+            return hasRight(entity, dic.W);
+        }
+
+        // 系统管理员、类型列表中的用户类型、对象本人或创建者、本学部教学管理员、上级课程的任课教师
+        private Boolean hasRight(Entity entity, string list)
+        {
+            int UserID = (int)Session["UserID"];
+            string us = Convert.ToString(UserID);
+            if ((string)Session["UserType"] == "SchoolAdmin") return true;
+            if (list.IndexOf((string)Session["UserType"]) >= 0) return true;
+            if (UserID != 0 && (entity.ID == UserID || entity.AuthorID == UserID)) return true;
+            int SectionID = GetParentTypeID(entity, "Section");
+            if (db.Entities.Where(a => (a.ParentID == SectionID && a.Type == "TeachingAffairAdmin" && a.Name == us)).Count() > 0) return true;
+            if (list.IndexOf("CourseTeacher") >= 0)
+            {
+                int courseID = GetParentTypeID(entity, "Course");
+                if (courseID == 0) courseID = GetParentTypeID(entity, "OptionalCourse");
+                if (db.Entities.Where(a => (a.ParentID == courseID && (a.Type == "CourseTeacher" || a.Type == "OptionalCourseTeacher") && a.Name == us)).Count() > 0) return true;
+            }
+            return false;
+        }
+
         public Entity getEntity(int id)
         {
             if (db.Entities.Where(s => s.ID == id).Count() > 0)

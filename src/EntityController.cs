@@ -5,7 +5,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.ComponentModel;
 using System.Data;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using PridaVik.Models;
 
 namespace PridaVik.Controllers

@@ -95,7 +95,7 @@ namespace PridaVik.Controllers
             if (ModelState.IsValid)
             {
                 db.EntityDics.Attach(entityDic);
-                db.ObjectStateManager.ChangeObjectState(entityDic, System.Data.EntityState.Modified);
+                db.ObjectStateManager.ChangeObjectState(entityDic, System.Data.Entity.EntityState.Modified);
                 db.SaveChanges();
                 return RedirectToAction("Index", new vm<int>(entityDic.ID));
             }

@@ -31,6 +31,20 @@ namespace PridaVik.Controllers
             return true;  
         }
 
+        public Boolean isTeacherofGradeManager(string myID, string sID)
+        {
+            var q = from a in db.Entities
+                    join b in db.Entities on a.ParentID equals b.ParentID
+                    where a.Type == "GradeManager"
+                        && b.Type == "Teacher"
+                        && a.Name == myID
+                        && b.Name == sID
+                    select a;
+
+            if (q.Count() == 0) return false;
+            return true;
+        }
+
         public string GetComputerSN()
         {
             return GetBoardSN() + GetCPUSN();

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
-using System.Data.Objects;
+using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;

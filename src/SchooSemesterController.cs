@@ -65,7 +65,7 @@ namespace PridaVik.Controllers
             if (ModelState.IsValid)
             {
                 db.SchoolSemesters.Attach(schoolsemester);
-                db.ObjectStateManager.ChangeObjectState(schoolsemester, System.Data.EntityState.Modified);
+                db.ObjectStateManager.ChangeObjectState(schoolsemester, System.Data.Entity.EntityState.Modified);
                 db.SaveChanges();
                 return RedirectToAction("Index");
             }

@@ -2,6 +2,7 @@ namespace PridaVik.Controllers
 {
     using PridaVik.Models;
     using System.Data;
+    using System.Data.Entity;
     using System.Linq;
     using System.Web.Mvc;
 

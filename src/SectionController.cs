@@ -70,7 +70,7 @@ namespace PridaVik.Controllers
             if (ModelState.IsValid)
             {
                 db.Sections.Attach(section);
-                db.ObjectStateManager.ChangeObjectState(section, System.Data.EntityState.Modified);
+                db.ObjectStateManager.ChangeObjectState(section, System.Data.Entity.EntityState.Modified);
                 db.SaveChanges();
                 return RedirectToAction("Index");
             }
