@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="PridaVik.MvcApplication" Language="C#" %>
