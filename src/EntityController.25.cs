@@ -19,13 +19,13 @@ namespace PridaVik.Controllers
             //判断是否已经过截止日期
             if (getChildEntity(ParentID[0], "EndDateforTeacherRate").Name != "")
                 if (Convert.ToDateTime(getChildEntity(ParentID[0], "EndDateforTeacherRate").Name + " 23:59:59")<DateTime.Now)
-            return RedirectToAction("ErrPage", new { m = "已经超出了截止日期，不能提交评分" });
+            return RedirectToAction("ErrPage", new { Msg = "已经超出了截止日期，不能提交评分" });
             //判断是否有内容未填写
             foreach (string i in Name)
             {
                 desc = i;
                 if (desc == "")
-                    return RedirectToAction("ErrPage", new { m = "没有填写完整！" });
+                    return RedirectToAction("ErrPage", new { Msg = "没有填写完整！" });
             }
 
             //判断是否勾选完整
@@ -34,7 +34,7 @@ namespace PridaVik.Controllers
             for (j = 2; j < ParentID.Count(); j++)
             {
                 if (Request.Form[Type[j]] == null)
-                return RedirectToAction("ErrPage", new { m = "请完整选择/填写每个评分项！" });
+                return RedirectToAction("ErrPage", new { Msg = "请完整选择/填写每个评分项！" });
             }
 
             //在被评人下面添加一个组件，为本次评分准备捆绑点
@@ -76,7 +76,7 @@ namespace PridaVik.Controllers
 
             //判断数据库里是否已经存在自己给同一个人的评分
             if (db.Entities.Where(s => s.ParentID == entityR.ParentID).Where(s => s.Type == entityR.Type).Where(s => s.Name == entityR.Name).Count() > 0)
-                return RedirectToAction("ErrPage", new { m = "您已经为该被评人提交过评价了" });
+                return RedirectToAction("ErrPage", new { Msg = "您已经为该被评人提交过评价了" });
             else
             {
 
@@ -118,7 +118,7 @@ namespace PridaVik.Controllers
                         db.Entities.AddObject(entityR3);
                         db.SaveChanges();
                     }
-                return RedirectToAction("Index", new {p=ParentID[0],t=Type[0],v=1 });
+                return RedirectToAction("Index", new {id=ParentID[0],Type=Type[0],Page=1 });
             }
         }
     }
