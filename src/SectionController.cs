@@ -46,7 +46,7 @@ namespace PridaVik.Controllers
             {
                 db.Sections.AddObject(section);
                 db.SaveChanges();
-                return RedirectToAction("Index");  
+                return RedirectToAction("List", new vm<int>(section.SubSchoolID));  
             }
 
             ViewBag.SubSchoolID = new SelectList(db.SubSchools, "ID", "Name", section.SubSchoolID);
@@ -72,7 +72,7 @@ namespace PridaVik.Controllers
                 db.Sections.Attach(section);
                 db.ObjectStateManager.ChangeObjectState(section, System.Data.Entity.EntityState.Modified);
                 db.SaveChanges();
-                return RedirectToAction("Index");
+                return RedirectToAction("List", new vm<int>(section.SubSchoolID));
             }
             ViewBag.SubSchoolID = new SelectList(db.SubSchools, "ID", "Name", section.SubSchoolID);
             return View(section);
@@ -94,7 +94,7 @@ namespace PridaVik.Controllers
             Section section = db.Sections.Single(s => s.ID == id);
             db.Sections.DeleteObject(section);
             db.SaveChanges();
-            return RedirectToAction("Index");
+            return RedirectToAction("List", new vm<int>(section.SubSchoolID));
         }
 
         protected override void Dispose(bool disposing)
