@@ -111,7 +111,7 @@ namespace PridaVik.Controllers
         {
             ScheduleController test = new ScheduleController();
             test.AutoScheduleProcess(id);
-            return RedirectToAction("Index", "Schedule", new { ID = id });
+            return RedirectToAction("Index", "Schedule", new { ScheduleProjectID = id });
         }
 
         public ActionResult SelectCourse(int id, String Type)

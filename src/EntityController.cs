@@ -151,7 +151,7 @@ namespace PridaVik.Controllers
                 }
             }
 
-            return RedirectToAction("Index", new { Root = ParentID, ET = Type, Page = 1, Message = "批量添加课程成功！" });
+            return RedirectToAction("Index", new { id = ParentID, Type = Type, Page = 1, Msg = "批量添加课程成功！" });
         }
     }
 }

@@ -331,7 +331,7 @@ namespace PridaVik.Controllers
                  return RedirectToAction("ViewClassSchedule", new { CourseID = ascc1.First().CourseID, ScheduleProjectID = ascc1.First().TeacherID });
              }
              else
-                 return RedirectToAction("ViewClassSchedule", new { CourseID = 0 });
+                 return RedirectToAction("ViewClassSchedule", new { CourseID = 0, ScheduleProjectID = 0 });
          }
 
 
@@ -672,7 +672,7 @@ namespace PridaVik.Controllers
             {
                 db.Entities.AddObject(entity);
                 db.SaveChanges();  
-                return RedirectToAction("Index");  
+                return RedirectToAction("Index", new { ScheduleProjectID = entity.ParentID });  
             }
             return View(entity);
         }
@@ -691,7 +691,7 @@ namespace PridaVik.Controllers
                 db.Entities.Attach(entity);
                 db.ObjectStateManager.ChangeObjectState(entity, EntityState.Modified);
                 db.SaveChanges();
-                return RedirectToAction("Index");
+                return RedirectToAction("Index", new { ScheduleProjectID = entity.ParentID });
             }
             return View(entity);
         }
@@ -708,7 +708,7 @@ namespace PridaVik.Controllers
             Entity entity = db.Entities.Single(e => e.ID == id);
             db.Entities.DeleteObject(entity);
             db.SaveChanges();
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { ScheduleProjectID = entity.ParentID });
         }
 
         public ActionResult MsgPage(string Msg)

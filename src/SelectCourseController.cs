@@ -11,11 +11,43 @@ namespace PridaVik.Controllers
     {
         private EduDBContainer db = new EduDBContainer();
 
+        public ActionResult Index(int id)
+        {
+            if (Session["UserID"] == null)
+            {
+                EntityController ctrl = new EntityController();
+                ctrl.ControllerContext = ControllerContext;
+                if (!ctrl.InitSession())
+                    return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
+            }
+            ViewBag.ID = id;
+            return View(db.Entities.Where(a => a.ParentID == id && a.Type == "OptionalCourse").OrderBy(a => a.ID).ToList());
+        }
+
+        public ActionResult ListMyCourse()
+        {
+            if (Session["UserID"] == null)
+            {
+                EntityController ctrl = new EntityController();
+                ctrl.ControllerContext = ControllerContext;
+                if (!ctrl.InitSession())
+                    return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
+            }
+            var user = System.Convert.ToString(Session["UserID"]);
+            var courses = from c in db.Entities
+                          join d in db.Entities on c.ParentID equals d.ID
+                          where c.Type == "CourseStudent" && c.Name == user && d.Type == "OptionalCourse"
+                          orderby d.ID
+                          select d;
+            return View(courses.ToList());
+        }
+
         public ActionResult DeleteCourse(int CourseID)
         {
             if (Session["UserID"] == null)
             {
                 EntityController ctrl = new EntityController();
+                ctrl.ControllerContext = ControllerContext;
                 if (!ctrl.InitSession())
                     return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
             }

@@ -17,6 +17,7 @@ namespace PridaVik.Controllers
             if (Session["UserID"] == null)
             {
                 EntityController ctrl = new EntityController();
+                ctrl.ControllerContext = ControllerContext;
                 if (!ctrl.InitSession())
                     return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
             }
