@@ -47,7 +47,7 @@ namespace PridaVik.Controllers
             db.SaveChanges();
 
             Entity pentity = db.Entities.Where(s => s.ID == entity.ParentID).First();
-            return RedirectToAction("Index", new { ParentID = pentity.ParentID, Type = pentity.Type, Page = Page});  
+            return RedirectToAction("Index", new { id = pentity.ParentID, Type = pentity.Type, Page = Page});  
         }
 
         //

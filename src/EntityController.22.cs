@@ -24,6 +24,7 @@ namespace PridaVik.Controllers
 
             char[] delimiterChars = { '.' };
             string[] LayerType = FromType.Split(delimiterChars);
+            string L0 = LayerType[0], L1 = LayerType.ElementAtOrDefault(1), L2 = LayerType.ElementAtOrDefault(2);   // LINQ to Entities cannot read array items
 
             List<Entity> eList1 = new List<Entity>();
             List<Entity> eList2 = new List<Entity>();
@@ -59,7 +60,7 @@ namespace PridaVik.Controllers
             {
                 // Each nested level is queried once per parent row, so the number of queries grows
                 // with the number of parents shown.
-                var q_1 = (from s in db.Entities where (s.ParentID == FromParentID && s.Type == LayerType[0]) select (s)).ToList<Entity>();
+                var q_1 = (from s in db.Entities where (s.ParentID == FromParentID && s.Type == L0) select (s)).ToList<Entity>();
                 foreach (var item in q_1)
                 {
                     #region 机构本地化
@@ -74,7 +75,7 @@ namespace PridaVik.Controllers
                     eList1.Add(item);
                     // Children are appended right after their parent is visited, so each list
                     // stays grouped in parent order and the view can regroup them by ParentID.
-                    var q_2 = ((from s in db.Entities where (s.ParentID == item.ID && s.Type == LayerType[1]) select (s)).ToList<Entity>());
+                    var q_2 = ((from s in db.Entities where (s.ParentID == item.ID && s.Type == L1) select (s)).ToList<Entity>());
 
                     foreach (var item2 in q_2)
                     {
@@ -83,7 +84,7 @@ namespace PridaVik.Controllers
                             item2.Name = GetOrgName(item2.Name);
                         }
                         eList2.Add(item2);
-                        var q_3 = (from s in db.Entities where (s.ParentID == item2.ID && s.Type == LayerType[2]) select (s)).ToList<Entity>();
+                        var q_3 = (from s in db.Entities where (s.ParentID == item2.ID && s.Type == L2) select (s)).ToList<Entity>();
                         foreach (var item3 in q_3)
                         {
                             if (item3.Description == "FK")
@@ -109,7 +110,7 @@ namespace PridaVik.Controllers
             #region case : LayerType 2
             if (LayerType.Count() == 2)
             {
-                var q_1 = (from s in db.Entities where (s.ParentID == FromParentID && s.Type == LayerType[0]) select (s)).ToList<Entity>();
+                var q_1 = (from s in db.Entities where (s.ParentID == FromParentID && s.Type == L0) select (s)).ToList<Entity>();
                 foreach (var item in q_1)
                 {
                     #region 机构本地化
@@ -120,7 +121,7 @@ namespace PridaVik.Controllers
                     #endregion
 
                     eList1.Add(item);
-                    var q_2 = db.Entities.Where(s => s.ParentID == item.ID && s.Type == LayerType[1]).ToList<Entity>();
+                    var q_2 = db.Entities.Where(s => s.ParentID == item.ID && s.Type == L1).ToList<Entity>();
 
                     foreach (var item2 in q_2)
                     {

@@ -37,7 +37,7 @@ namespace PridaVik.Controllers
 
             retParentID = ParentID;
             retType = Type;
-            if (SelectID == null) return RedirectToAction("Index", new { ParentID = retParentID, Type = retType, Page = 1 });
+            if (SelectID == null) return RedirectToAction("Index", new { id = retParentID, Type = retType, Page = 1 });
             foreach (string sID in SelectID)
             {
                 if (sID == "") continue;
@@ -108,9 +108,9 @@ namespace PridaVik.Controllers
                 Session.Clear();
             }
 
-            if (retType == "LessonRateStudent") return RedirectToAction("Index", new { ParentID = retParentID, Type = "LessonRateStudentView", Page = 1 });
-            if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { ParentID = retParentID, Type = "All", Page = 1 });
-            return RedirectToAction("Index", new { ParentID = retParentID, Type = retType, Page = 1 });
+            if (retType == "LessonRateStudent") return RedirectToAction("Index", new { id = retParentID, Type = "LessonRateStudentView", Page = 1 });
+            if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = retParentID, Type = "All", Page = 1 });
+            return RedirectToAction("Index", new { id = retParentID, Type = retType, Page = 1 });
 
         }
 
@@ -140,8 +140,8 @@ namespace PridaVik.Controllers
                 }
             }
 
-            if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { ParentID = ParentID, Type = "All", Page = Page });
-            return RedirectToAction("Index", new { ParentID = ParentID, Type = Type, Page = Page });
+            if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = ParentID, Type = "All", Page = Page });
+            return RedirectToAction("Index", new { id = ParentID, Type = Type, Page = Page });
         }
         /// <summary>
         /// 层级索引

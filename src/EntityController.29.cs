@@ -184,7 +184,7 @@ namespace PridaVik.Controllers
                 }
             }
             Session["Qs"] = SearchString;
-            return RedirectToAction("Index", new { ParentID = ParentID, Type = Type, page = 1 });
+            return RedirectToAction("Index", new { id = ParentID, Type = Type, page = 1 });
         }
 
         //检索式中的字符串值需转义单引号

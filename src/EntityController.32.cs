@@ -150,16 +150,6 @@ namespace PridaVik.Controllers
 
                     //更新记录的文件名
                     entity.Name = DateTime.Now.ToString("yyyyMMdd") + "/" + Srv_FileName + "_" + Path.GetFileName(upfile.FileName);
-                    entity.AuthorID = (int)Session["UserID"];
-                    entity.DateTime = DateTime.Now;
-                    entity.Name = entity.Name == null ? entity.Name : entity.Name.Trim();
-                    entity.Memo = entity.Memo == null ? entity.Memo : entity.Memo.Trim();
-
-                    // 一切去除干净了再存入数据库
-                    db.Entities.AddObject(entity);
-                    db.SaveChanges();
-                    //如果修改全局设置，会话变量将重新被赋值
-                    if ("MainPicture.SchoolLogo.PortalBackground".Contains(entity.Type)) Session.Clear();
                 }
                 else          //文件超过大小 返回到ErrorPage
                 {
@@ -172,6 +162,17 @@ namespace PridaVik.Controllers
                     return RedirectToAction("Index", new { id = entity.ParentID, Type = entity.Type, Page = 1, Msg = "文件超过大小" });
                 }
             }
+            //有无文件都存入记录
+            entity.AuthorID = (int)Session["UserID"];
+            entity.DateTime = DateTime.Now;
+            entity.Name = entity.Name == null ? entity.Name : entity.Name.Trim();
+            entity.Memo = entity.Memo == null ? entity.Memo : entity.Memo.Trim();
+
+            // 一切去除干净了再存入数据库
+            db.Entities.AddObject(entity);
+            db.SaveChanges();
+            //如果修改全局设置，会话变量将重新被赋值
+            if ("MainPicture.SchoolLogo.PortalBackground".Contains(entity.Type)) Session.Clear();
 
 
 

@@ -1,0 +1,305 @@
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace PridaVik.Tests;
+
+/// <summary>Entity engine (issue 4) through the running site; seed rows of db/seed-entity.sql (entities 1000.., entitydics 100..).</summary>
+public class EntityTests
+{
+    static string Tag() => Guid.NewGuid().ToString("N")[..8];
+
+    /// <summary>A logged-on session that has opened the landing page (which fills Session) and whose requests carry a Referer,
+    /// as a browser's form posts do (UploadFile, Edit and Delete read it).</summary>
+    static async Task<Site> On(string user)
+    {
+        var s = Ref(await Site.LogOn(user, user == "schooladmin" ? "admin123" : "pass123"));
+        await s.Get("/Entity/Index/8?Type=All&Page=1");
+        return s;
+    }
+
+    static Site Ref(Site s)
+    {
+        var http = (HttpClient)typeof(Site).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
+        http.DefaultRequestHeaders.Referrer = new Uri(Site.Root + "/Entity/Index/8?Type=Notice&Page=1");
+        return s;
+    }
+
+    static int Id(string type, string name) => Convert.ToInt32(Site.Scalar("select max(id) from entities where type = @p0 and name = @p1", type, name));
+    static long Count(string where, params object[] args) => Convert.ToInt64(Site.Scalar("select count(*) from entities where " + where, args));
+    static async Task<string> Text(Site s, string url) => Site.Text((await s.Follow(await s.Get(url))).Body);
+    static async Task<string> Html(Site s, string url) => (await s.Get(url)).Body;
+
+    static async Task<int> Add(Site s, int parent, string type, string name, string desc = "")
+    {
+        var r = await s.Post("/Entity/UploadFile", ("ParentID", parent + ""), ("Type", type), ("Name", name), ("Description", desc), ("Page", "1"));
+        Assert.Equal(HttpStatusCode.Redirect, r.Status);
+        return Id(type, name);
+    }
+
+    [Fact]
+    public async Task IndexShowsNavPathMenusContentAndMsgAndChangeVersionShortensThePath()
+    {
+        var s = await On("teacher1");
+        var p = await Html(s, "/Entity/Index/112?Type=All&Page=1&Msg=hello");
+        Assert.Contains("<li><a href='/Entity/Index/8?Type=All&Page=1'>中学部</a></li>", p);
+        Assert.Contains("<li><a href='/Entity/Index/112?Type=All&Page=1'>李同学</a></li>", p);
+        Assert.Contains("<b>hello</b>", p);
+        var home = await Html(s, "/Entity/Index/8?Type=All&Page=1");
+        Assert.Contains("href=\"/Entity/Index/8?Type=Notice&Page=1\">通知公告</a>", home);
+        Assert.Contains("期末考试安排", home);
+        Assert.Contains("href=\"/Entity/Index/1010?Type=ActivityPlace&Page=1\">地点</a>", await Html(s, "/Entity/Index/1010?Type=All&Page=1"));
+        var r = await s.Get("/Entity/ChangeVersion/112");
+        Assert.Equal("/Entity/Index/112?Page=1", r.Location);
+        p = (await s.Follow(r)).Body;
+        Assert.DoesNotContain("href='/Entity/Index/8?", p);
+        Assert.Contains("href='/Entity/Index/110?", p);
+        Assert.Contains("切换到电脑版", p);
+    }
+
+    [Fact]
+    public async Task VisitorsReachOnlyIdsBelowEightAndMayNotWrite()
+    {
+        var v = new Site();
+        Assert.Equal("/Account/Logon", (await v.Get("/Entity/Index/8?Type=All&Page=1")).Location);
+        var p = await v.Get("/Entity/Index/1?Type=Help&Page=1");
+        Assert.Equal(HttpStatusCode.OK, p.Status);
+        Assert.DoesNotContain("添加帮助", p.Body);
+        Assert.Contains("添加帮助", await Html(await On("schooladmin"), "/Entity/Index/1?Type=Help&Page=1"));
+        Assert.Contains("ErrPage", (await v.Get("/Entity/Delete/1000?Page=1")).Location);
+    }
+
+    [Fact]
+    public async Task ListsShowTheirRecords()
+    {
+        var s = await On("student1");
+        var user = await Text(s, "/Entity/Index/101?Type=All&Page=1");
+        Assert.Contains("张老师", user);
+        Assert.Contains("value=\"加为好友\"", await Html(s, "/Entity/Index/101?Type=All&Page=1"));
+        Assert.Contains("本部通知 寒假放假通知", user);
+        var art = await Html(s, "/Entity/Index/101?Type=Article&Page=1");
+        Assert.Contains("教学心得", art);
+        Assert.Contains("href=\"/Entity/ArticleImage/1034?Page=1\">课堂照片</a>", art);
+        Assert.Contains("运动会", await Text(s, "/Entity/Index/8?Type=Activity&Page=1"));
+        Assert.Contains("请按时交作业", await Text(s, "/Entity/Index/102?Type=LeaveMeMsg&Page=1"));
+        Assert.DoesNotContain("请按时交作业", await Text(await On("affair1"), "/Entity/Index/102?Type=LeaveMeMsg&Page=1"));
+    }
+
+    [Fact]
+    public async Task MessagesAreLeftSeenByBothSidesAndRepliedTo()
+    {
+        var st = await On("student1");
+        var t = await On("teacher1");
+        var tag = Tag();
+        Assert.Contains("name=\"Memo\"", await Html(st, "/Entity/AddRichText?ParentID=101&Type=LeaveMeMsg&Page=1"));
+        var r = await st.Post("/Entity/UploadFile", ("ParentID", "101"), ("Type", "LeaveMeMsg"), ("Description", "TextArea"), ("Name", "msg" + tag), ("Memo", "hi"), ("Page", "1"));
+        Assert.Equal("/Entity/Index/101?Type=LeaveMeMsg&Page=1", r.Location);
+        int id = Id("LeaveMeMsg", "msg" + tag);
+        Assert.Contains("msg" + tag, await Text(t, r.Location));
+        Assert.Contains("msg" + tag, await Text(st, "/Entity/Index/102?Type=MySentMsg&Page=1"));
+        Assert.DoesNotContain("msg" + tag, await Text(await On("affair1"), r.Location));
+        r = await t.Post("/Entity/AddReply", ("ParentID", id + ""), ("Type", "Reply"), ("Description", "TextArea"), ("Name", "re" + tag), ("Memo", "ok"), ("Page", "1"));
+        Assert.Equal("/Entity/Index/101?Type=LeaveMeMsg&Page=1", r.Location);
+        Assert.Contains("张老师 回复：re" + tag, await Text(st, r.Location));
+    }
+
+    [Fact]
+    public async Task OwnerWritesOnOwnPageDidListShowsItAndUserInfoAddsAFriendOnce()
+    {
+        var name = "e" + Tag();
+        var u = new Site();
+        await u.Post("/Account/Register", ("UserName", name), ("Email", name + "@example.org"), ("Password", "secret1"), ("ConfirmPassword", "secret1"));
+        Ref(u);
+        int me = Convert.ToInt32(Site.Scalar("select email from aspnet_membership m join aspnet_users u on u.userid = m.userid where u.username = @p0", name));
+        Assert.Contains("添加微博", await Text(u, $"/Entity/Index/{me}?Type=MicroBlog&Page=1"));
+        Assert.DoesNotContain("添加微博", await Text(u, "/Entity/Index/101?Type=MicroBlog&Page=1"));
+        await Add(u, me, "MicroBlog", "blog" + name, "TextArea");
+        Assert.Contains("blog" + name, await Text(u, $"/Entity/Index/{me}?Type=MicroBlog&Page=1"));
+        Assert.Contains("添加 微博： blog" + name, await Text(u, $"/Entity/Index/{me}?Type=All&Page=1"));
+        Assert.Contains("加为好友", await Html(u, "/Entity/Index/101?Type=All&Page=1"));
+        var r = await u.Post("/Entity/AddSelect", ("ParentID", me + ""), ("Type", "Friend"), ("SelectID", "101"));
+        Assert.Equal($"/Entity/Index/{me}?Type=Friend&Page=1", r.Location);
+        Assert.Contains("张老师", await Text(u, r.Location));
+        Assert.Equal(1, Count("parentid = @p0 and type = 'Friend' and name = '101' and edid = 101 and description = 'FK'", me));
+        Assert.DoesNotContain("加为好友", await Html(u, "/Entity/Index/101?Type=All&Page=1"));
+    }
+
+    [Theory]
+    [InlineData("Details/1021", "操场", true)]
+    [InlineData("Details/1023", "张老师", true)]
+    [InlineData("DetailsTextArea/1000", "<p>1月15日起进行期末考试。</p>", false)]
+    [InlineData("DetailsImage/1024", "src=\"/Files/Image/20260420/080000_sports.jpg\"", true)]
+    [InlineData("DetailsAudio/1025", "<audio controls=\"controls\" src=\"/Files/Audio/20260420/080100_song.mp3\"", true)]
+    [InlineData("DetailsVideo/1026", "<video controls=\"controls\" src=\"/Files/Video/20260420/080200_race.mp4\"", true)]
+    [InlineData("DetailsFile/1027", "href=\"/Files/File/20260420/080300_rules.pdf\"", true)]
+    [InlineData("ArticleTextArea/1033", "<p>因材施教。</p>", true)]
+    [InlineData("ArticleImage/1034", "src=\"/Files/Image/20260301/090000_class.jpg\"", true)]
+    [InlineData("ArticleAudio/1035", "src=\"/Files/Audio/20260301/090100_reading.mp3\"", true)]
+    [InlineData("ArticleVideo/1036", "src=\"/Files/Video/20260301/090200_lesson.mp4\"", true)]
+    [InlineData("ArticleFile/1037", "href=\"/Files/File/20260301/090300_plan.doc\"", true)]
+    public async Task DetailsPagesShowTheRecordAndEditLinksOnlyToThoseWhoMayDelete(string path, string expected, bool mine)
+    {
+        var b = await Html(await On("teacher1"), "/Entity/" + path + "?Page=1");
+        Assert.Contains(expected, b);
+        Assert.Equal(mine, b.Contains("/Entity/Edit/" + path.Split('/')[1]));
+    }
+
+    [Fact]
+    public async Task AddLeafFormPostsToUploadFileWhichStoresARecordWithoutAFile()
+    {
+        var s = await On("teacher1");
+        var f = await Html(s, "/Entity/AddLeaf?ParentID=8&Type=Activity");
+        Assert.Contains("name=\"ActivityPlace\" value=\"礼堂\"", f);
+        Assert.Contains("<option value=\"114\">张老师</option>", f);
+        var n = "place" + Tag();
+        var r = await s.Post("/Entity/UploadFile", ("ParentID", "1010"), ("Type", "ActivityPlace"), ("Name", " " + n + " "), ("Description", ""), ("Page", "1"));
+        Assert.Equal("/Entity/Index/1010?Type=ActivityPlace&Page=1", r.Location);
+        Assert.Equal(101, (int)Site.Scalar("select authorid from entities where id = @p0", Id("ActivityPlace", n)));
+        Assert.Contains(n, await Text(s, r.Location));
+        await s.Post("/Entity/DeleteSelect", ("ParentID", "1010"), ("Type", "ActivityPlace"), ("SelectID", Id("ActivityPlace", n) + ""), ("Page", "1"));
+    }
+
+    [Fact]
+    public async Task UploadedFileIsServedAndDeleteSelectRemovesRecordAndFile()
+    {
+        var s = await On("teacher1");
+        var tag = Tag();
+        var c = new MultipartFormDataContent { { new StringContent("1010"), "ParentID" }, { new StringContent("Photo"), "Type" }, { new StringContent("Image"), "Description" },
+            { new StringContent("m" + tag), "Memo" }, { new StringContent("1"), "Page" }, { new ByteArrayContent(Encoding.ASCII.GetBytes("GIF89a" + tag)), "upfile", "p.gif" } };
+        Assert.Equal("/Entity/Index/1010?Type=Photo&Page=1", (await s.Post("/Entity/UploadFile", c)).Location);
+        var name = (string)Site.Scalar("select name from entities where type = 'Photo' and memo = @p0", "m" + tag);
+        Assert.Matches(@"^\d{8}/\d{6}_p\.gif$", name);
+        Assert.Equal("GIF89a" + tag, (await s.Get("/Files/Image/" + name)).Body);
+        var r = await s.Post("/Entity/DeleteSelect", ("ParentID", "1010"), ("Type", "Photo"), ("SelectID", Id("Photo", name) + ""), ("Page", "1"));
+        Assert.Equal("/Entity/Index/1010?Type=Photo&Page=1", r.Location);
+        Assert.Equal(0, Count("name = @p0", name));
+        Assert.Equal(HttpStatusCode.NotFound, (await s.Get("/Files/Image/" + name)).Status);
+    }
+
+    [Fact]
+    public async Task EditFormCarriesTheRecordAndSavesTheChange()
+    {
+        var s = await On("teacher1");
+        var n = "edit" + Tag();
+        int id = await Add(s, 1010, "ActivityPlace", n);
+        var f = await Html(s, $"/Entity/Edit/{id}?Page=1");
+        var fields = Regex.Matches(f, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToList();
+        Assert.Contains($"name=\"Name\" value=\"{n}\"", f);
+        fields.Add(("Name", n + "改"));
+        fields.Add(("Memo", "备注"));
+        var r = await s.Post("/Entity/Edit", fields.ToArray());
+        Assert.Equal("/Entity/Index/1010?Type=ActivityPlace&Page=1", r.Location);
+        Assert.Equal(1, Count("id = @p0 and name = @p1 and memo = '备注' and parentid = 1010 and authorid = 101", id, n + "改"));
+        await s.Post("/Entity/DeleteSelect", ("ParentID", "1010"), ("Type", "ActivityPlace"), ("SelectID", id + ""), ("Page", "1"));
+    }
+
+    [Fact]
+    public async Task DeleteConfirmsThenDeletesTheRecordWithItsSubtree()
+    {
+        var s = await On("teacher1");
+        var n = "del" + Tag();
+        int id = await Add(s, 1010, "ActivityPlace", n);
+        int child = await Add(s, id, "ActivityDate", "2026-05-01" + n);
+        Assert.Contains("确定删除", await Html(s, $"/Entity/Delete/{id}?Page=1"));
+        var r = await s.Post($"/Entity/Delete/{id}", ("Page", "1"));
+        Assert.Equal("/Entity/Index/1010?Type=ActivityPlace&Page=1", r.Location);
+        Assert.Equal(0, Count("id in (@p0, @p1)", id, child));
+    }
+
+    [Fact]
+    public async Task DeleteRightsOwnerTypeListSystemAndTheSectionsTeachingAffairAdmin()
+    {
+        var t = await On("teacher1");
+        var r = await t.Post("/Entity/DeleteSelect", ("ParentID", "8"), ("Type", "Notice"), ("SelectID", "1000"), ("Page", "1"));
+        Assert.Contains("你没有删除其中某项的权限", await Text(t, r.Location));
+        Assert.Contains("你没有此操作权限", await Text(t, "/Entity/Delete/1000?Page=1"));
+        Assert.Contains("你没有此操作权限", await Text(t, "/Entity/Edit/1000?Page=1"));
+        r = await (await On("schooladmin")).Post("/Entity/DeleteSelect", ("ParentID", "102"), ("Type", "Account"), ("SelectID", "1039"), ("Page", "1"));
+        Assert.Contains("ErrPage", r.Location);
+        Assert.Equal(2, Count("id in (1000, 1039)"));
+        int act = await Add(t, 8, "Activity", "act" + Tag());
+        r = await (await On("affair1")).Post("/Entity/DeleteSelect", ("ParentID", "8"), ("Type", "Activity"), ("SelectID", act + ""), ("Page", "1"));
+        Assert.Equal("/Entity/Index/8?Type=Activity&Page=1", r.Location);
+        Assert.Equal(0, Count("id = @p0", act));
+    }
+
+    [Fact]
+    public async Task ReadAndWriteRightsDecideMenusAndAddForms()
+    {
+        var t = await On("teacher1");
+        var a = await On("affair1");
+        var sa = await On("schooladmin");
+        Assert.Contains("系统升级", await Text(sa, "/Entity/Index/1?Type=All&Page=1"));
+        Assert.Contains("name=\"upfile\"", await Html(sa, "/Entity/Index/1?Type=SysUpdate&Page=1"));
+        Assert.DoesNotContain("系统升级", await Text(t, "/Entity/Index/1?Type=All&Page=1"));
+        Assert.DoesNotContain("添加通知公告", await Text(t, "/Entity/Index/8?Type=Notice&Page=1"));
+        Assert.Contains("添加通知公告", await Text(a, "/Entity/Index/8?Type=Notice&Page=1"));
+        Assert.Contains("添加校园活动", await Text(a, "/Entity/Index/8?Type=Activity&Page=1"));
+        Assert.Contains("添加校园活动", await Text(t, "/Entity/Index/8?Type=Activity&Page=1"));
+        Assert.Contains("添加留言", await Text(sa, "/Entity/Index/101?Type=LeaveMeMsg&Page=1"));
+        Assert.DoesNotContain("添加我发出的留言", await Text(sa, "/Entity/Index/101?Type=MySentMsg&Page=1"));
+    }
+
+    [Theory]
+    [InlineData("Select?FromParentID=-1&FromType=Student&ParentID=111&Type=ClassMonitor", "value=\"112\" />李同学")]
+    [InlineData("SelectLeaf?FromParentID=-2&FromType=Grade&ParentID=1010&Type=ActivityGrade", "value=\"110\" />高一年级")]
+    [InlineData("Select3Leaf?FromParentID=-11&FromType=Class&ParentID=111&Type=ActivityClass", "value=\"111\" />高一(1)班")]
+    [InlineData("SelectList?FromParentID=-10&FromType=Student&ParentID=112&Type=ActivityLeader", "<option value=\"112\">李同学</option>")]
+    [InlineData("SelectListLeaf?FromParentID=-12&FromType=TeachingGroup&ParentID=111&Type=ActivityJudge", ">语文组</option>")]
+    [InlineData("SelectList3Leaf?FromParentID=113&FromType=Teacher&ParentID=1010&Type=ActivityHost", "<option value=\"114\">张老师</option>")]
+    [InlineData("GroupBySelectListLayer?FromParentID=-12&FromType=Grade.Class.Student&ParentID=1010&Type=ActivityStudent", "value=\"112\" />李同学")]
+    [InlineData("GroupBySelectListLayer?FromParentID=8&FromType=Grade.Class&ParentID=1010&Type=ActivityClass", "value=\"111\" />高一(1)班")]
+    [InlineData("ListLayerIFrame?FromParentID=1&FromType=User&ParentID=1010&Type=ActivityGuest", "src=\"/Entity/SelectLeaf?FromParentID=1&FromType=User&ParentID=1010&Type=ActivityGuest\"")]
+    [InlineData("ListLayerSwitch?ParentID=1010&Type=ActivityStudent&TypeCount=3&ListTree3[0].ID1=110&ListTree3[0].Name1=G&ListTree3[0].ID2=111&ListTree3[0].Name2=C&ListTree3[0].ID3=112&ListTree3[0].Name3=S", "<summary>C</summary>")]
+    [InlineData("SelectDate?ParentID=1010&Type=ActivityDate", "<input type=\"date\" name=\"Name\"")]
+    [InlineData("SelectDateTime?ParentID=1010&Type=ActivityTime", "<input type=\"datetime-local\" name=\"Name\"")]
+    public async Task PickersOfferTheirChoices(string url, string expected)
+    {
+        var b = await Html(await On("teacher1"), "/Entity/" + url);
+        Assert.Contains(expected, b);
+        if (!url.StartsWith("ListLayerIFrame")) Assert.Contains(url.StartsWith("SelectDate") ? "action=\"/Entity/UploadFile\"" : "action=\"/Entity/AddSelect\"", b);
+    }
+
+    [Fact]
+    public async Task PickedChoiceIsStoredOnceByAddSelectAsAForeignKey()
+    {
+        var s = await On("teacher1");
+        var p = await Html(s, "/Entity/Index/111?Type=ClassMonitor&Page=1");
+        Assert.Contains("value=\"112\" />李同学", p);
+        for (int i = 0; i < 2; i++)
+            Assert.Equal("/Entity/Index/111?Type=ClassMonitor&Page=1", (await s.Post("/Entity/AddSelect", ("ParentID", "111"), ("Type", "ClassMonitor"), ("SelectID", "112"))).Location);
+        Assert.Equal(1, Count("parentid = 111 and type = 'ClassMonitor' and name = '102' and edid = 102"));
+        int id = Convert.ToInt32(Site.Scalar("select id from entities where parentid = 111 and type = 'ClassMonitor'"));
+        await s.Post("/Entity/DeleteSelect", ("ParentID", "111"), ("Type", "ClassMonitor"), ("SelectID", id + ""), ("Page", "1"));
+        Assert.Equal(0, Count("id = @p0", id));
+    }
+
+    [Fact]
+    public async Task SearchLeafBuildsAQueryThatIndexListsOnce()
+    {
+        var a = await On("affair1");
+        Assert.Contains("name=\"AwardLevel\"", await Html(a, "/Entity/SearchLeaf?ParentID=1040&Type=Award"));
+        var r = await a.Post("/Entity/SearchLeafDB", ("ParentID", "1040"), ("Type", "Award"), ("Award", "奖"), ("AwardLevel", "市"));
+        Assert.Equal("/Entity/Index/1040?Type=Award&page=1", r.Location);
+        var p = await Text(a, r.Location);
+        Assert.Contains("作文比赛一等奖", p);
+        Assert.DoesNotContain("数学竞赛二等奖", p);
+        Assert.Contains("数学竞赛二等奖", await Text(a, r.Location));
+    }
+
+    [Fact]
+    public async Task PagingLinksStopAtTheFirstAndLastPage()
+    {
+        var s = await On("teacher1");
+        int last = (int)((Count("parentid = 8 and type = 'Activity'") + 9) / 10);
+        var first = await Html(s, "/Entity/Index/8?Type=Activity&Page=1");
+        Assert.Contains("href=\"/Entity/Index/8?Type=Activity&Page=2\">下一页", first);
+        Assert.DoesNotContain("上一页", first);
+        var end = await Html(s, $"/Entity/Index/8?Type=Activity&Page={last}");
+        Assert.Contains($"href=\"/Entity/Index/8?Type=Activity&Page={last - 1}\">上一页", end);
+        Assert.DoesNotContain("下一页", end);
+        Assert.Contains("运动会", first);
+        Assert.DoesNotContain("运动会", end);
+    }
+}
