@@ -19,9 +19,20 @@ namespace PridaVik.Controllers
 
         public Boolean isTeacherofGroupManager(string myID, string sID)
         {
+            return isTeacherofManager("TeachingGroupManager", myID, sID);
+        }
+
+        public Boolean isTeacherofGradeManager(string myID, string sID)
+        {
+            return isTeacherofManager("GradeManager", myID, sID);
+        }
+
+        // 管理者（Name 为其用户ID）与教师（Name 为教师用户ID）同属一个上级时为真
+        private Boolean isTeacherofManager(string ManagerType, string myID, string sID)
+        {
             var q = from a in db.Entities
                     join b in db.Entities on a.ParentID equals b.ParentID
-                    where a.Type == "TeachingGroupManager"
+                    where a.Type == ManagerType
                         && b.Type == "Teacher"
                         && a.Name == myID
                         && b.Name == sID
@@ -29,20 +40,6 @@ namespace PridaVik.Controllers
 
             if (q.Count() == 0) return false;
             return true;  
-        }
-
-        public Boolean isTeacherofGradeManager(string myID, string sID)
-        {
-            var q = from a in db.Entities
-                    join b in db.Entities on a.ParentID equals b.ParentID
-                    where a.Type == "GradeManager"
-                        && b.Type == "Teacher"
-                        && a.Name == myID
-                        && b.Name == sID
-                    select a;
-
-            if (q.Count() == 0) return false;
-            return true;
         }
 
         public string GetComputerSN()

@@ -11,28 +11,27 @@ namespace PridaVik.Controllers
     {
         private EduDBContainer db = new EduDBContainer();
 
+        // 会话为空时由 EntityController 初始化
+        private bool SessionReady()
+        {
+            if (Session["UserID"] != null) return true;
+            EntityController ctrl = new EntityController();
+            ctrl.ControllerContext = ControllerContext;
+            return ctrl.InitSession();
+        }
+
         public ActionResult Index(int id)
         {
-            if (Session["UserID"] == null)
-            {
-                EntityController ctrl = new EntityController();
-                ctrl.ControllerContext = ControllerContext;
-                if (!ctrl.InitSession())
-                    return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
-            }
+            if (!SessionReady())
+                return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
             ViewBag.ID = id;
             return View(db.Entities.Where(a => a.ParentID == id && a.Type == "OptionalCourse").OrderBy(a => a.ID).ToList());
         }
 
         public ActionResult ListMyCourse()
         {
-            if (Session["UserID"] == null)
-            {
-                EntityController ctrl = new EntityController();
-                ctrl.ControllerContext = ControllerContext;
-                if (!ctrl.InitSession())
-                    return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
-            }
+            if (!SessionReady())
+                return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
             var user = System.Convert.ToString(Session["UserID"]);
             var courses = from c in db.Entities
                           join d in db.Entities on c.ParentID equals d.ID
@@ -44,13 +43,8 @@ namespace PridaVik.Controllers
 
         public ActionResult DeleteCourse(int CourseID)
         {
-            if (Session["UserID"] == null)
-            {
-                EntityController ctrl = new EntityController();
-                ctrl.ControllerContext = ControllerContext;
-                if (!ctrl.InitSession())
-                    return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
-            }
+            if (!SessionReady())
+                return RedirectToAction("LogOn", "Account", new { returnUrl = Request.ServerVariables["Http_Referer"] });
             var user = System.Convert.ToString(Session["UserID"]);
 
             var entity = db.Entities.Where(a => a.ParentID == CourseID && a.Type == "CourseStudent" && a.Name == user).First();
