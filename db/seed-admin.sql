@@ -1,4 +1,4 @@
--- Admin seed (issue 7): ids 4000-4999 in the scaffolded tables, 400-499 in entitydics.
+-- Admin seed (issue 7): ids 4000-4999 in the scaffolded tables.
 insert into subschools (id,name) values (4000,'本部');
 insert into sections (id,name,subschoolid) values (4000,'高中部',4000);
 insert into schoolyears (id,name) values (4000,'2024学年');
@@ -12,5 +12,3 @@ insert into courses (id,name) values (4000,'语文');
 insert into weekskemas (id) values (4000),(4001);
 insert into weekcourseplans (id,courseid,weekskemaid) values (4000,4000,4000),(4001,4000,4001);
 insert into timeweekhourplans (id,weekcourseplanid,timeweekplanid) values (4000,4000,4000);
-insert into entitydics (id,name,type,parentid,description,action,howmany,fromid,fromtype,treeplace,defaultval,r,w,sn) values
-(400,'管理测试','AdminTestType',0,null,'ListDetail',null,null,null,'Node',null,null,'SchoolAdmin',99);

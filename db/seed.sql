@@ -15,8 +15,8 @@ insert into entitydics (id,name,type,parentid,description,action,howmany,fromid,
 (11,'教研组','TeachingGroup',6,null,'ListDetail',null,null,null,'Node',null,null,'TeachingAffairAdmin',31),
 (8,'班级','Class',7,null,'ListDetail',null,null,null,'Node',null,null,'TeachingAffairAdmin',0),
 (13,'年级组长','GradeManager',7,'FK','Select',null,1,'User','Leaf',null,null,'TeachingAffairAdmin',1),
-(9,'学生','Student',8,'FK','ListDetail',null,null,null,'Leaf',null,null,'System',0),
-(10,'教师','Teacher',11,'FK','ListDetail',null,null,null,'Leaf',null,null,'System',0),
+(9,'学生','Student',8,'FK','ListDetail',null,null,null,null,null,null,'System',0),
+(10,'教师','Teacher',11,'FK','ListDetail',null,null,null,null,null,null,'System',0),
 (12,'教研组长','TeachingGroupManager',11,'FK','Select',null,1,'User','Leaf',null,null,'TeachingAffairAdmin',1),
 (14,'账号','Account',3,null,'ListDetail',null,null,null,'Leaf',null,'User','System',0);
 insert into entities (id,parentid,name,type,description,memo,edid,authorid,datetime) values

@@ -29,7 +29,7 @@ namespace PridaVik.Controllers
         }
 
 
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult AddReply(Entity entity,int Page)
         {
             if (Session["UserID"] == null)

@@ -31,6 +31,8 @@ namespace PridaVik.Controllers
             List<EntityDic> dic = new List<EntityDic>();
 
             var mydic = getEntityDic(Type); mydic.Name = mydic.Name;
+            // 分层选择的类型由分层选择页选取
+            if (mydic.Action == "SelectLayer") return RedirectToAction("GroupBySelectListLayer", new { FromParentID = mydic.FromID, FromType = mydic.FromType, ParentID = ParentID, Type = mydic.Type });
 
             dic.Add(mydic);
 

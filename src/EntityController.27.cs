@@ -66,6 +66,15 @@ namespace PridaVik.Controllers
                 var tmp = (from s in db.Entities
                      where s.ParentID==FromParentID && s.Type== ed.FromType
                      select s).ToList() ;
+                if (ed.Action == "SelectLayer")   //分层类型：逐层取下一层的记录
+                {
+                    var parentIDs = new List<int> { FromParentID };
+                    foreach (string layer in ed.FromType.Split('.'))
+                    {
+                        tmp = db.Entities.Where(s => parentIDs.Contains(s.ParentID) && s.Type == layer).ToList();
+                        parentIDs = tmp.Select(s => s.ID).ToList();
+                    }
+                }
                 foreach (var item in tmp)
                 {
                     if (item.Description == "FK")

@@ -156,7 +156,7 @@ namespace PridaVik.Controllers
                                 tempString5 += " or ";
                             tempString5 += " a" + i + ".Name like '%" + EscapeSql(this.Request.Form.Get(i).Split(',')[tempInt5]) + "%'";
                         }
-                        SearchString += " and (" + tempString5 + ") order by a.id desc ";
+                        SearchString += " and (" + tempString5 + ") ";
                     }
                 }
                 else

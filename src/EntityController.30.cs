@@ -14,7 +14,7 @@ namespace PridaVik.Controllers
             if (Session["UserID"] == null) InitSession();
             // Anonymous visitors (UserID 0) may only open items with an id below 8; any higher id
             // sends them to the logon page.
-            if ((int)Session["UserID"] == 0 & id >= 8) return Redirect("/Account/Logon");
+            if ((int)Session["UserID"] == 0 & id >= 8) return Redirect("/Account/LogOn");
             db.CommandTimeout = 180;
 
             // Single throws if no item has this id.

@@ -100,7 +100,7 @@ namespace PridaVik.Controllers
             return "升级完成！";
         }
         // 上传文件
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult UploadFile(HttpPostedFileBase upfile, PridaVik.Models.Entity entity, int Page)
         {
             if (Session["UserID"] == null) InitSession();
@@ -171,6 +171,22 @@ namespace PridaVik.Controllers
             // 一切去除干净了再存入数据库
             db.Entities.AddObject(entity);
             db.SaveChanges();
+            //表单中填写的子项存为新记录的子记录：选取的如 AddSelect 所存，输入的存为名称
+            var leaves = from a in db.EntityDics
+                         join b in db.EntityDics on a.ID equals b.ParentID
+                         where a.Type == entity.Type && b.TreePlace == "Leaf" && b.SN < 100
+                         select b;
+            foreach (var leaf in leaves.ToList())
+            {
+                string val = Request.Form[leaf.Type];
+                if (String.IsNullOrEmpty(val)) continue;
+                if (leaf.Action == "Select" || leaf.Action == "SelectLayer") AddSelect(entity.ID, leaf.Type, new[] { val });
+                else
+                {
+                    db.Entities.AddObject(new Entity { ParentID = entity.ID, Type = leaf.Type, Name = val.Trim(), AuthorID = entity.AuthorID, DateTime = entity.DateTime });
+                    db.SaveChanges();
+                }
+            }
             //如果修改全局设置，会话变量将重新被赋值
             if ("MainPicture.SchoolLogo.PortalBackground".Contains(entity.Type)) Session.Clear();
 
@@ -213,7 +229,7 @@ namespace PridaVik.Controllers
             if (!toDelete(entity)) return RedirectToAction("ErrPage", new { Msg = "你没有此操作权限！" });
             return View(entity);
         }
-        [HttpPost]
+        [HttpPost, ValidateInput(false)]
         public ActionResult Edit(Entity entity, int Page)
         {
             if (Session["UserID"] == null) InitSession();

@@ -154,12 +154,12 @@ namespace PridaVik.Controllers
             //用于统计各项满分、最高分及平均分
             
             //得到列头
-            var ItemNames = db.Entities.Join(db.Entities, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem").OrderBy(ab => ab.b.ID).Select(ab => ab.b);
+            var ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem").OrderBy(ab => ab.b.ID).Select(ab => ab.b);
             // The match is a substring test of the item name against the quoted id list, not an
             // exact comparison.
             if (itemStr != "")
             {
-                ItemNames = db.Entities.Join(db.Entities, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem" && itemStr.Contains(ab.a.Name)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
+                ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem" && itemStr.Contains(ab.a.Name)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
             }
 
             // For ClassWeekRating, the rating items are defined one level higher, under the parent
@@ -168,10 +168,10 @@ namespace PridaVik.Controllers
             {
                 int pofp;
                 pofp = getEntity(ParentID).ParentID;
-                ItemNames = db.Entities.Join(db.Entities, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem").OrderBy(ab => ab.b.ID).Select(ab => ab.b);
+                ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem").OrderBy(ab => ab.b.ID).Select(ab => ab.b);
                 if (itemStr != "")
                 {
-                    ItemNames = db.Entities.Join(db.Entities, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem" && itemStr.Contains(ab.a.Name)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
+                    ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem" && itemStr.Contains(ab.a.Name)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
                 }
             }
 

@@ -95,7 +95,10 @@ public class AccountTests
     public async Task VisitorIsSentToLogOnFromRecordsFromEightUp()
     {
         var site = new Site();
-        Assert.Contains("/Account/Logon", (await site.Get("/Entity/Index/8?Type=All&Page=1")).Location);
+        var form = await site.Follow(await site.Get("/Entity/Index/8?Type=All&Page=1"));
+        Assert.Contains("<form action=\"/Account/LogOn\"", form.Body);
+        var school = await site.Follow(await site.Post("/Account/LogOn", ("UserName", "teacher1"), ("Password", "pass123"), ("RememberMe", "false")));
+        Assert.Contains("中学部", school.Body);
         var help = await site.Follow(await site.Get("/Home/Help"));
         Assert.Equal(HttpStatusCode.OK, help.Status);
     }

@@ -1,8 +1,9 @@
 using System.Net;
+using System.Text.RegularExpressions;
 
 namespace PridaVik.Tests;
 
-/// <summary>Metadata administration (EntityDic) and the scaffolded CRUD pages; rows of db/seed-admin.sql (ids 4000.., entitydics 400..).</summary>
+/// <summary>Metadata administration (EntityDic) and the scaffolded CRUD pages; rows of db/seed-admin.sql (ids 4000..).</summary>
 public class AdminTests
 {
     static string U() => Guid.NewGuid().ToString("N")[..8];
@@ -97,6 +98,13 @@ public class AdminTests
         [("ParentID", parent), ("Name", name), ("Type", "AdminT" + name), ("Description", ""), ("Action", "ListDetail"), ("HowMany", ""),
          ("FromID", ""), ("FromType", ""), ("TreePlace", "Leaf"), ("DefaultVal", ""), ("R", ""), ("W", "SchoolAdmin"), ("SN", sn)];
 
+    /// <summary>A row of the test's own under 访客 (row 1), added through the form there.</summary>
+    static async Task<string> OwnParent(Site site, string name)
+    {
+        await site.Post("/EntityDic/Index", Dic("1", name, "99"));
+        return Site.Scalar("select max(id) from entitydics where name = @p0 and parentid = 1", name).ToString();
+    }
+
     [Fact]
     public async Task EntityDic_AddListEditDeleteUnderTree()
     {
@@ -105,25 +113,44 @@ public class AdminTests
         Assert.Equal("/EntityDic/Index/1", start.Location);
         Assert.Contains("访客", (await site.Follow(start)).Body);
 
+        string pname = "p" + U(), parent = await OwnParent(site, pname);
         string name = "d" + U();
-        var r = await site.Post("/EntityDic/Index", Dic("400", name, "5"));
-        Assert.Equal("/EntityDic/Index/400", r.Location);
-        int id = Convert.ToInt32(Site.Scalar("select max(id) from entitydics where name = @p0 and parentid = 400", name));
+        var r = await site.Post("/EntityDic/Index", Dic(parent, name, "5"));
+        Assert.Equal($"/EntityDic/Index/{parent}", r.Location);
+        int id = Convert.ToInt32(Site.Scalar("select max(id) from entitydics where name = @p0 and parentid = @p1", name, int.Parse(parent)));
         var tree = (await site.Get(r.Location)).Body;
-        Assert.Contains("<a href='/EntityDic/Index/400'  data-icon='arrow-r'>管理测试</a>", tree);
+        Assert.Contains($"<a href='/EntityDic/Index/{parent}'  data-icon='arrow-r'>{pname}</a>", tree);
         Assert.Contains($"<td>{id}</td><td>{name}</td><td>AdminT{name}</td>", tree);
-        Assert.Contains(name, (await site.Get("/EntityDic/List?ParentID=400")).Body);
+        Assert.Contains(name, (await site.Get($"/EntityDic/List?ParentID={parent}")).Body);
         Assert.Contains($"<td>AdminT{name}</td>", (await site.Get($"/EntityDic/Details/{id}")).Body);
 
         Assert.Contains($"value=\"{name}\"", (await site.Get($"/EntityDic/Edit/{id}")).Body);
-        r = await site.Post($"/EntityDic/Edit/{id}", Dic("400", name + "x", "6").Prepend(("ID", id.ToString())).ToArray());
+        r = await site.Post($"/EntityDic/Edit/{id}", Dic(parent, name + "x", "6").Prepend(("ID", id.ToString())).ToArray());
         Assert.Equal($"/EntityDic/Index/{id}", r.Location);
         Assert.Equal(6, Site.Scalar("select sn from entitydics where id = @p0 and name = @p1", id, name + "x"));
 
         Assert.Contains("确定要删除", (await site.Get($"/EntityDic/Delete/{id}")).Body);
         r = await site.Post($"/EntityDic/Delete/{id}");
-        Assert.Equal("/EntityDic/Index/400", r.Location);
+        Assert.Equal($"/EntityDic/Index/{parent}", r.Location);
         Assert.Equal(0L, Site.Scalar("select count(*) from entitydics where id = @p0", id));
+        await site.Post($"/EntityDic/Delete/{parent}");
+    }
+
+    [Fact]
+    public async Task EntityDic_EveryRowIsReachedByLinksFromIndexStart()
+    {
+        var site = await Admin();
+        var seen = new HashSet<string>();
+        var todo = new Queue<string>([(await site.Get("/EntityDic/IndexStart")).Location]);
+        var pages = new HashSet<string>(todo);
+        while (todo.Count > 0)
+            foreach (Match m in Regex.Matches((await site.Get(todo.Dequeue())).Body, "href=[\"'](/EntityDic/(?:Index/(\\d+)|List\\?ParentID=\\d+))[\"']"))
+            {
+                if (m.Groups[2].Success) seen.Add(m.Groups[2].Value);
+                if (pages.Add(m.Groups[1].Value)) todo.Enqueue(m.Groups[1].Value);
+            }
+        var all = ((string)Site.Scalar("select string_agg(id::text, ',') from entitydics")).Split(',');
+        Assert.Empty(all.Except(seen));
     }
 
     [Fact]
@@ -131,7 +158,7 @@ public class AdminTests
     {
         var site = await Admin();
         string name = "d" + U();
-        var r = await site.Post("/EntityDic/Index", Dic("400", name, ""));
+        var r = await site.Post("/EntityDic/Index", Dic("1", name, ""));
         Assert.Equal(HttpStatusCode.OK, r.Status);
         Assert.Equal(0L, Site.Scalar("select count(*) from entitydics where name = @p0", name));
     }
@@ -140,9 +167,9 @@ public class AdminTests
     public async Task EntityDic_Index_SendsNonAdminToLogOn()
     {
         var teacher = await Site.LogOn("teacher1", "pass123");
-        Assert.StartsWith("/Account/LogOn", (await teacher.Get("/EntityDic/Index/400")).Location);
+        Assert.StartsWith("/Account/LogOn", (await teacher.Get("/EntityDic/Index/1")).Location);
         await teacher.Get("/Entity/Index/8?Type=All&Page=1");
-        Assert.StartsWith("/Account/LogOn", (await teacher.Get("/EntityDic/Index/400")).Location);
-        Assert.StartsWith("/Account/LogOn", (await new Site().Get("/EntityDic/Index/400")).Location);
+        Assert.StartsWith("/Account/LogOn", (await teacher.Get("/EntityDic/Index/1")).Location);
+        Assert.StartsWith("/Account/LogOn", (await new Site().Get("/EntityDic/Index/1")).Location);
     }
 }

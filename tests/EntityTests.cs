@@ -19,10 +19,11 @@ public class EntityTests
         return s;
     }
 
+    static HttpClient Http(Site s) => (HttpClient)typeof(Site).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
+
     static Site Ref(Site s)
     {
-        var http = (HttpClient)typeof(Site).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
-        http.DefaultRequestHeaders.Referrer = new Uri(Site.Root + "/Entity/Index/8?Type=Notice&Page=1");
+        Http(s).DefaultRequestHeaders.Referrer = new Uri(Site.Root + "/Entity/Index/8?Type=Notice&Page=1");
         return s;
     }
 
@@ -62,7 +63,7 @@ public class EntityTests
     public async Task VisitorsReachOnlyIdsBelowEightAndMayNotWrite()
     {
         var v = new Site();
-        Assert.Equal("/Account/Logon", (await v.Get("/Entity/Index/8?Type=All&Page=1")).Location);
+        Assert.Equal("/Account/LogOn", (await v.Get("/Entity/Index/8?Type=All&Page=1")).Location);
         var p = await v.Get("/Entity/Index/1?Type=Help&Page=1");
         Assert.Equal(HttpStatusCode.OK, p.Status);
         Assert.DoesNotContain("添加帮助", p.Body);
@@ -76,7 +77,10 @@ public class EntityTests
         var s = await On("student1");
         var user = await Text(s, "/Entity/Index/101?Type=All&Page=1");
         Assert.Contains("张老师", user);
-        Assert.Contains("value=\"加为好友\"", await Html(s, "/Entity/Index/101?Type=All&Page=1"));
+        var page = await Html(s, "/Entity/Index/101?Type=All&Page=1");
+        Assert.Contains("value=\"加为好友\"", page);
+        Assert.Contains("src=\"/Files/Image/User3.png\"", page);
+        Assert.Equal(HttpStatusCode.OK, (await s.Get("/Files/Image/User3.png")).Status);
         Assert.Contains("本部通知 寒假放假通知", user);
         var art = await Html(s, "/Entity/Index/101?Type=Article&Page=1");
         Assert.Contains("教学心得", art);
@@ -105,6 +109,28 @@ public class EntityTests
     }
 
     [Fact]
+    public async Task NoticeWithMarkupIsAddedEditedAndRepliedToAndShowsFormatted()
+    {
+        var a = await On("affair1");
+        var n = "notice" + Tag();
+        const string memo = "<p>周五<b>准时</b>到校</p>";
+        var r = await a.Post("/Entity/UploadFile", ("ParentID", "8"), ("Type", "Notice"), ("Description", "TextArea"), ("Name", n), ("Memo", memo), ("Page", "1"));
+        Assert.Equal("/Entity/Index/8?Type=Notice&Page=1", r.Location);
+        Assert.Contains(memo, await Http(a).GetStringAsync(r.Location));
+        int id = Id("Notice", n);
+        var f = await Html(a, $"/Entity/Edit/{id}?Page=1");
+        var fields = Regex.Matches(f, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToList();
+        fields.Add(("Name", n));
+        fields.Add(("Memo", Regex.Match(f, "<textarea name=\"Memo\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value));
+        Assert.Equal(r.Location, (await a.Post("/Entity/Edit", fields.ToArray())).Location);
+        Assert.Equal(memo, (string)Site.Scalar("select memo from entities where id = @p0", id));
+        r = await a.Post("/Entity/AddReply", ("ParentID", id + ""), ("Type", "Reply"), ("Description", "TextArea"), ("Name", "re" + n), ("Memo", "<b>收到</b>"), ("Page", "1"));
+        Assert.Equal(HttpStatusCode.Redirect, r.Status);
+        Assert.Equal(1, Count("parentid = @p0 and type = 'Reply' and memo = '<b>收到</b>'", id));
+        await a.Post("/Entity/DeleteSelect", ("ParentID", "8"), ("Type", "Notice"), ("SelectID", id + ""), ("Page", "1"));
+    }
+
+    [Fact]
     public async Task OwnerWritesOnOwnPageDidListShowsItAndUserInfoAddsAFriendOnce()
     {
         var name = "e" + Tag();
@@ -129,35 +155,45 @@ public class EntityTests
     [InlineData("Details/1021", "操场", true)]
     [InlineData("Details/1023", "张老师", true)]
     [InlineData("DetailsTextArea/1000", "<p>1月15日起进行期末考试。</p>", false)]
-    [InlineData("DetailsImage/1024", "src=\"/Files/Image/20260420/080000_sports.jpg\"", true)]
-    [InlineData("DetailsAudio/1025", "<audio controls=\"controls\" src=\"/Files/Audio/20260420/080100_song.mp3\"", true)]
-    [InlineData("DetailsVideo/1026", "<video controls=\"controls\" src=\"/Files/Video/20260420/080200_race.mp4\"", true)]
-    [InlineData("DetailsFile/1027", "href=\"/Files/File/20260420/080300_rules.pdf\"", true)]
+    [InlineData("DetailsImage/1024", "src=\"/Files/Image/blank.png\"", true)]
+    [InlineData("DetailsAudio/1025", "<audio controls=\"controls\" src=\"/Files/Audio/blank.wav\"", true)]
+    [InlineData("DetailsVideo/1026", "<video controls=\"controls\" src=\"/Files/Video/blank.webm\"", true)]
+    [InlineData("DetailsFile/1027", "href=\"/Files/File/blank.pdf\"", true)]
     [InlineData("ArticleTextArea/1033", "<p>因材施教。</p>", true)]
-    [InlineData("ArticleImage/1034", "src=\"/Files/Image/20260301/090000_class.jpg\"", true)]
-    [InlineData("ArticleAudio/1035", "src=\"/Files/Audio/20260301/090100_reading.mp3\"", true)]
-    [InlineData("ArticleVideo/1036", "src=\"/Files/Video/20260301/090200_lesson.mp4\"", true)]
-    [InlineData("ArticleFile/1037", "href=\"/Files/File/20260301/090300_plan.doc\"", true)]
+    [InlineData("ArticleImage/1034", "src=\"/Files/Image/blank.png\"", true)]
+    [InlineData("ArticleAudio/1035", "src=\"/Files/Audio/blank.wav\"", true)]
+    [InlineData("ArticleVideo/1036", "src=\"/Files/Video/blank.webm\"", true)]
+    [InlineData("ArticleFile/1037", "href=\"/Files/File/blank.pdf\"", true)]
     public async Task DetailsPagesShowTheRecordAndEditLinksOnlyToThoseWhoMayDelete(string path, string expected, bool mine)
     {
-        var b = await Html(await On("teacher1"), "/Entity/" + path + "?Page=1");
+        var s = await On("teacher1");
+        var b = await Html(s, "/Entity/" + path + "?Page=1");
         Assert.Contains(expected, b);
+        foreach (Match m in Regex.Matches(b, "(?:src|href)=\"(/Files/[^\"]+)\""))
+            Assert.Equal(HttpStatusCode.OK, (await s.Get(m.Groups[1].Value)).Status);
         Assert.Equal(mine, b.Contains("/Entity/Edit/" + path.Split('/')[1]));
     }
 
     [Fact]
-    public async Task AddLeafFormPostsToUploadFileWhichStoresARecordWithoutAFile()
+    public async Task AddLeafFormStoresTheRecordAndEachFilledFieldAsAChild()
     {
         var s = await On("teacher1");
         var f = await Html(s, "/Entity/AddLeaf?ParentID=8&Type=Activity");
         Assert.Contains("name=\"ActivityPlace\" value=\"礼堂\"", f);
+        Assert.Contains("<option value=\"\"></option>", f);
         Assert.Contains("<option value=\"114\">张老师</option>", f);
-        var n = "place" + Tag();
-        var r = await s.Post("/Entity/UploadFile", ("ParentID", "1010"), ("Type", "ActivityPlace"), ("Name", " " + n + " "), ("Description", ""), ("Page", "1"));
-        Assert.Equal("/Entity/Index/1010?Type=ActivityPlace&Page=1", r.Location);
-        Assert.Equal(101, (int)Site.Scalar("select authorid from entities where id = @p0", Id("ActivityPlace", n)));
-        Assert.Contains(n, await Text(s, r.Location));
-        await s.Post("/Entity/DeleteSelect", ("ParentID", "1010"), ("Type", "ActivityPlace"), ("SelectID", Id("ActivityPlace", n) + ""), ("Page", "1"));
+        Assert.DoesNotContain("name=\"Student\"", await Html(s, "/Entity/AddLeaf?ParentID=110&Type=Class"));
+        var n = "act" + Tag();
+        var r = await s.Post("/Entity/UploadFile", ("ParentID", "8"), ("Type", "Activity"), ("Name", " " + n + " "), ("Description", ""), ("Page", "1"),
+            ("ActivityPlace", "操场" + n), ("ActivityDate", ""), ("ActivityTeacher", "114"));
+        Assert.Equal("/Entity/Index/8?Type=Activity&Page=1", r.Location);
+        int id = Id("Activity", n);
+        Assert.Equal(101, (int)Site.Scalar("select authorid from entities where id = @p0", id));
+        Assert.Contains("操场" + n, await Text(s, $"/Entity/Index/{id}?Type=ActivityPlace&Page=1"));
+        Assert.Contains("张老师", await Text(s, $"/Entity/Index/{id}?Type=ActivityTeacher&Page=1"));
+        Assert.Equal(1, Count("parentid = @p0 and type = 'ActivityTeacher' and name = '101' and edid = 101", id));
+        Assert.Equal(0, Count("parentid = @p0 and type = 'ActivityDate'", id));
+        await s.Post("/Entity/DeleteSelect", ("ParentID", "8"), ("Type", "Activity"), ("SelectID", id + ""), ("Page", "1"));
     }
 
     [Fact]
@@ -276,6 +312,33 @@ public class EntityTests
     }
 
     [Fact]
+    public async Task StudyProjectMembersAreMadeFromApplicationsAndTheStudentsStay()
+    {
+        var a = await On("affair1");
+        var tag = Tag();
+        int Ins(int parent, string type, string name, int edid) => Convert.ToInt32(Site.Scalar(
+            "insert into entities (parentid,name,type,edid,authorid,datetime) values (@p0,@p1,@p2,@p3,103,now()) returning id", parent, name, type, edid));
+        int klass = Ins(110, "Class", "研学班" + tag, 0);
+        var users = Enumerable.Range(1, 3).Select(i => Ins(1, "User", $"研学生{i}{tag}", 0)).ToArray();
+        foreach (int u in users) Ins(klass, "Student", u + "", u);
+        int p = await Add(a, 110, "OnlineStudyProject", "proj" + tag);
+        Assert.Contains($"value=\"{users[0]}\" />研学生1{tag}", await Html(a, $"/Entity/Index/{p}?Type=JoinApply&Page=1"));
+        await a.Post("/Entity/AddSelect", ("ParentID", p + ""), ("Type", "JoinApply"), ("SelectID", users[0] + ""), ("SelectID", users[1] + ""));
+        var apps = users.Take(2).Select(u => Convert.ToInt32(Site.Scalar("select id from entities where parentid = @p0 and type = 'JoinApply' and edid = @p1", p, u))).ToArray();
+        Assert.Contains($"value=\"{apps[1]}\"", await Html(a, $"/Entity/Index/{p}?Type=Member&Page=1"));
+        var r = await a.Post("/Entity/AddSelect", ("ParentID", p + ""), ("Type", "Member"), ("SelectID", apps[0] + ""), ("SelectID", apps[1] + ""));
+        Assert.Equal($"/Entity/Index/{p}?Type=Member&Page=1", r.Location);
+        Assert.Contains($"研学生2{tag}", await Text(a, r.Location));
+        Assert.Equal(2, Count("parentid = @p0 and type = 'Member' and edid in (@p1, @p2)", p, users[0], users[1]));
+        Assert.Equal(0, Count("parentid = @p0 and type = 'JoinApply'", p));
+        Assert.Equal(6, Count("id = any(@p0) or (parentid = @p1 and type = 'Student')", users, klass));
+        var rest = await Text(a, $"/Entity/ListOneClassStudentNoStudyProject?ParentID={klass}&Type=NoStudyProjectStudent");
+        Assert.DoesNotContain($"研学生1{tag}", rest);
+        Assert.DoesNotContain($"研学生2{tag}", rest);
+        Assert.Contains($"研学生3{tag}", rest);
+    }
+
+    [Fact]
     public async Task SearchLeafBuildsAQueryThatIndexListsOnce()
     {
         var a = await On("affair1");
@@ -286,6 +349,14 @@ public class EntityTests
         Assert.Contains("作文比赛一等奖", p);
         Assert.DoesNotContain("数学竞赛二等奖", p);
         Assert.Contains("数学竞赛二等奖", await Text(a, r.Location));
+        await a.Post("/Entity/SearchLeafDB", ("ParentID", "1040"), ("Type", "Award"), ("Award", "作文,数学"), ("AwardLevel", ""));
+        p = await Text(a, r.Location);
+        Assert.Contains("作文比赛一等奖", p);
+        Assert.Contains("数学竞赛二等奖", p);
+        await a.Post("/Entity/SearchLeafDB", ("ParentID", "1040"), ("Type", "Award"), ("Award", "作文,数学"), ("AwardLevel", "区"));
+        p = await Text(a, r.Location);
+        Assert.DoesNotContain("作文比赛一等奖", p);
+        Assert.Contains("数学竞赛二等奖", p);
     }
 
     [Fact]

@@ -168,7 +168,51 @@ public class RatingTests
         Assert.Contains("type=\"radio\" name=\"2211\" value=\"5\"", add);
         Assert.Contains("<textarea name=\"2213\"", add);
         var mail = await Show(site, "/Entity/Index/2100?Type=RateNotice&Page=1");
-        Assert.Contains("name=\"SelectID\" value=\"101\" />张老师", mail);
+        Assert.Contains("<span>张老师</span>", mail);
+        Assert.DoesNotContain("<form action=\"/Entity/MailAndSMS\"", mail);
+        Assert.DoesNotContain("name=\"Content\"", mail);
+    }
+
+    [Fact]
+    public async Task AnEventIsSetUpFromItsPagesRatedAndRanked()
+    {
+        var a = await Site.LogOn("affair1", "pass123");
+        await Show(a, "/Entity/Index/8?Type=All&Page=1");
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        Assert.Contains("name=\"EndDateforTeacherRate\"", await Show(a, "/Entity/AddLeaf?ParentID=8&Type=TeacherRate"));
+        await a.Post("/Entity/UploadFile", ("ParentID", "8"), ("Type", "TeacherRate"), ("Name", "ev" + tag), ("Description", ""), ("Page", "1"), ("EndDateforTeacherRate", "2099-12-31"));
+        int ev = Convert.ToInt32(Site.Scalar("select id from entities where type = 'TeacherRate' and name = @p0", "ev" + tag));
+        Assert.Contains("2099-12-31", await ShowText(a, $"/Entity/Index/{ev}?Type=EndDateforTeacherRate&Page=1"));
+        Assert.Contains($"/Entity/AddLeaf?ParentID={ev}&Type=TeacherRateItem", await Show(a, $"/Entity/Index/{ev}?Type=TeacherRateItem&Page=1"));
+        var items = new List<string>();
+        foreach (var item in new[] { "守时" + tag, "耐心" + tag })
+        {
+            await a.Post("/Entity/UploadFile", ("ParentID", ev + ""), ("Type", "TeacherRateItem"), ("Name", item), ("Description", ""), ("Page", "1"));
+            items.Add(Site.Scalar("select id from entities where parentid = @p0 and name = @p1", ev, item).ToString());
+        }
+        Assert.Contains($"name=\"SelectID\" value=\"{items[1]}\"", await Show(a, $"/Entity/Index/{ev}?Type=TheTeacherRateItem&Page=1"));
+        await a.Post("/Entity/AddSelect", ("ParentID", ev + ""), ("Type", "TheTeacherRateItem"), ("SelectID", items[0]), ("SelectID", items[1]));
+        var layer = await Show(a, $"/Entity/AddLeaf?ParentID={ev}&Type=TheRated");
+        Assert.Contains("name=\"SelectID\" value=\"114\" />张老师", layer);
+        Assert.Contains("name=\"SelectID\" value=\"2024\" />赵老师", layer);
+        await a.Post("/Entity/AddSelect", ("ParentID", ev + ""), ("Type", "TheRated"), ("SelectID", "114"), ("SelectID", "2024"));
+
+        var (student, me) = await NewUser();
+        var form = await Show(student, $"/Entity/Index/{ev}?Type=TeacherRateScore&Page=1");
+        Assert.Contains($"type=\"radio\" name=\"{items[0]}\" value=\"5\"", form);
+        var r = await student.Post("/Entity/AddRateDB", ("ParentID", ev + ""), ("Type", "TheRated"), ("Name", "101"), ("Description", "FK"),
+            ("ParentID", ev + ""), ("Type", "TheRater"), ("Name", me), ("Description", "FK"),
+            ("ParentID", ev + ""), ("Type", items[0]), ("Name", "守时" + tag), ("Description", "Score"), (items[0], "5"),
+            ("ParentID", ev + ""), ("Type", items[1]), ("Name", "耐心" + tag), ("Description", "Score"), (items[1], "3"));
+        Assert.Contains($"/Entity/Index/{ev}?Type=TheRated", r.Location);
+
+        InOrder(await ShowText(a, $"/Entity/Index/{ev}?Type=TheRated&Page=1"), "被评教师（1 / 2）", "张老师 4.00");
+        InOrder(await ShowText(a, $"/Entity/Index/{ev}?Type=TeacherRateRank&Page=1"), "守时" + tag + " 耐心" + tag, "张老师 4.00 5.00 3.00");
+        InOrder(await ShowText(a, $"/Entity/Index/{ev}?Type=TeacherRateScoreRank&Page=1"), "守时" + tag + " 耐心" + tag, "张老师 4.00 5.00 3.00");
+        Assert.Contains("<option value=\"101\">张老师</option>", await Show(a, $"/Entity/SearchLeaf?ParentID={ev}&Type=TheRated"));
+        r = await a.Post("/Entity/SearchLeafDB", ("ParentID", ev + ""), ("Type", "TheRated"), ("TheRated", "101"));
+        var rated = Site.Scalar("select id from entities where parentid = @p0 and type = 'TheRated' and name = '101'", ev);
+        Assert.Contains($"/Entity/Index/{rated}?Type=TheRater", (await a.Follow(r)).Body);
     }
 
     // ---- AddRateDB: store, then the refusals ----
