@@ -316,11 +316,9 @@ public class EntityTests
     {
         var a = await On("affair1");
         var tag = Tag();
-        int Ins(int parent, string type, string name, int edid) => Convert.ToInt32(Site.Scalar(
-            "insert into entities (parentid,name,type,edid,authorid,datetime) values (@p0,@p1,@p2,@p3,103,now()) returning id", parent, name, type, edid));
-        int klass = Ins(110, "Class", "研学班" + tag, 0);
-        var users = Enumerable.Range(1, 3).Select(i => Ins(1, "User", $"研学生{i}{tag}", 0)).ToArray();
-        foreach (int u in users) Ins(klass, "Student", u + "", u);
+        int klass = ScheduleTests.Ins(110, "Class", "研学班" + tag);
+        var users = Enumerable.Range(1, 3).Select(i => ScheduleTests.Ins(1, "User", $"研学生{i}{tag}")).ToArray();
+        foreach (int u in users) ScheduleTests.Ins(klass, "Student", u + "", u);
         int p = await Add(a, 110, "OnlineStudyProject", "proj" + tag);
         Assert.Contains($"value=\"{users[0]}\" />研学生1{tag}", await Html(a, $"/Entity/Index/{p}?Type=JoinApply&Page=1"));
         await a.Post("/Entity/AddSelect", ("ParentID", p + ""), ("Type", "JoinApply"), ("SelectID", users[0] + ""), ("SelectID", users[1] + ""));

@@ -12,7 +12,7 @@ public class ScheduleTests
         return site;
     }
 
-    static int Ins(int parent, string type, string name, int edid = 0) => Convert.ToInt32(Site.Scalar(
+    internal static int Ins(int parent, string type, string name, int edid = 0) => Convert.ToInt32(Site.Scalar(
         "insert into entities (parentid,name,type,description,edid,authorid,datetime) values (@p0,@p1,@p2,nullif(@p3,''),@p4,103,now()) returning id",
         parent, name, type, edid == 0 ? "" : "FK", edid));
 
