@@ -32,6 +32,10 @@ public class EntityTests
     static async Task<string> Text(Site s, string url) => Site.Text((await s.Follow(await s.Get(url))).Body);
     static async Task<string> Html(Site s, string url) => (await s.Get(url)).Body;
 
+    /// <summary>The hidden fields of a form page, as its post sends them.</summary>
+    static List<(string, string)> Hidden(string form) =>
+        Regex.Matches(form, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToList();
+
     static async Task<int> Add(Site s, int parent, string type, string name, string desc = "")
     {
         var r = await s.Post("/Entity/UploadFile", ("ParentID", parent + ""), ("Type", type), ("Name", name), ("Description", desc), ("Page", "1"));
@@ -119,7 +123,7 @@ public class EntityTests
         Assert.Contains(memo, await Http(a).GetStringAsync(r.Location));
         int id = Id("Notice", n);
         var f = await Html(a, $"/Entity/Edit/{id}?Page=1");
-        var fields = Regex.Matches(f, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToList();
+        var fields = Hidden(f);
         fields.Add(("Name", n));
         fields.Add(("Memo", Regex.Match(f, "<textarea name=\"Memo\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value));
         Assert.Equal(r.Location, (await a.Post("/Entity/Edit", fields.ToArray())).Location);
@@ -220,7 +224,7 @@ public class EntityTests
         var n = "edit" + Tag();
         int id = await Add(s, 1010, "ActivityPlace", n);
         var f = await Html(s, $"/Entity/Edit/{id}?Page=1");
-        var fields = Regex.Matches(f, "<input type=\"hidden\" name=\"(\\w+)\" value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToList();
+        var fields = Hidden(f);
         Assert.Contains($"name=\"Name\" value=\"{n}\"", f);
         fields.Add(("Name", n + "改"));
         fields.Add(("Memo", "备注"));
