@@ -48,7 +48,7 @@ namespace PridaVik.Controllers
                         int userID = Convert.ToInt32(mu.Email);
                         int myentitycount = db.Entities.Where(s => s.ID == userID).Count();
                         Entity e = db.Entities.Where(s => s.ID == userID).First();
-                        EntityDic d = db.EntityDics.Where(s => s.Type == e.Type).First();
+                        EntityDic d = db.EntityDics.Where(s => s.Type == e.Type).FirstOrDefault();
                         if (d == null)
                         {
                             return RedirectToAction("ErrPage", "Entity", new { Msg = "未找到相应的用户或者该用户已经被注销！" });

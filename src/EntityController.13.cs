@@ -17,7 +17,7 @@ namespace PridaVik.Controllers
             ViewBag.ParentID = ParentID;
             int count = (from s in db.Entities where s.ParentID == ParentID && s.Type == Type select s).Count();
             List<Entity> Entities = (from s in db.Entities
-                                     where s.ParentID == ParentID && s.Type == Type
+                                     where (s.ParentID == ParentID || ParentID == 1) && s.Type == Type
                                      orderby s.ID
                                      select s).Skip((Page - 1) * 10).Take(10).ToList();
             // Category 1 counts this type across every parent.

@@ -13,6 +13,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous] 
         public ViewResult ListReply(int ParentID, string Type, int Page, int toID)
         {
+            if (Session["UserID"] == null) InitSession();
             var dbentity = from s in db.Entities                      
                            where s.ParentID == toID && s.Type=="Reply"
                            orderby s.ID descending
@@ -55,6 +56,7 @@ namespace PridaVik.Controllers
 
         public ViewResult Details(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.Write = toDelete(entity);
             ViewBag.Author = getEntity(entity.AuthorID).Name;

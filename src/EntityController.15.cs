@@ -11,6 +11,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous]
         public ViewResult UserInfo(int id)
         {
+            if (Session["UserID"] == null) InitSession();
             //adding needed informations to page
             var ChildCount = db.Entities.Where(e => e.ParentID == id).Count(e => e.Type == "MainPicture");
             if (ChildCount > 0)
@@ -41,6 +42,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous]
         public ViewResult DetailsTextArea(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             var entityitem = db.Entities.Single(e => e.ID == id);
             ViewBag.Write = toDelete(entityitem);
             ViewBag.Author = getEntity(entityitem.AuthorID).Name;
@@ -52,6 +54,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous]
         public ViewResult DetailsImage(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             var entityitem = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;
             ViewBag.Page = Page;
@@ -63,6 +66,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous]
         public ViewResult DetailsAudio(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             var entityitem = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;
             ViewBag.Page = Page;

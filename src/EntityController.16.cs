@@ -19,6 +19,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous]
         public ViewResult DetailsVideo(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             // Single throws InvalidOperationException when no row or more than one row has this
             // id, so an unknown id surfaces as a server error rather than a not-found result.
             Entity entity = db.Entities.Single(e => e.ID == id);
@@ -37,6 +38,7 @@ namespace PridaVik.Controllers
         [AllowAnonymous]
         public ViewResult DetailsFile(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;
             ViewBag.Page = Page;
@@ -47,6 +49,7 @@ namespace PridaVik.Controllers
 
         public ViewResult ArticleTextArea(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.Write = toDelete(entity);
             ViewBag.Author = getEntity(entity.AuthorID).Name;
@@ -56,6 +59,7 @@ namespace PridaVik.Controllers
 
         public ViewResult ArticleImage(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;
             ViewBag.Page = Page;
@@ -66,6 +70,7 @@ namespace PridaVik.Controllers
 
         public ViewResult ArticleAudio(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;
             ViewBag.Page = Page;

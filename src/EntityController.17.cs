@@ -9,6 +9,7 @@ namespace PridaVik.Controllers
     {
         public ViewResult ArticleVideo(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;                     
             ViewBag.Page = Page;
@@ -19,6 +20,7 @@ namespace PridaVik.Controllers
 
         public ViewResult ArticleFile(int id, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             Entity entity = db.Entities.Single(e => e.ID == id);
             ViewBag.id = id;
             ViewBag.Page = Page;

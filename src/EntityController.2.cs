@@ -16,6 +16,7 @@ namespace PridaVik.Controllers
         /// </summary>
         public ViewResult ListRate(int ParentID, string Type, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             ViewBag.ParentID = ParentID;
             ViewBag.Type = Type;
             ViewBag.pageCount = 0;
@@ -99,7 +100,7 @@ namespace PridaVik.Controllers
                     item.Memo += ("\r" + v.TypeName + "：" + v.Memo);
                     // Only comments of 5 or more characters enter the summary, but j still counts
                     // every comment, so question numbers keep their position.
-                    if (v.Memo.Length >=5) que += "（问题" + j + "）：" + v.Memo;
+                    if (v.Memo != null && v.Memo.Length >=5) que += "（问题" + j + "）：" + v.Memo;
                     j++;
                 }
                 // One entry is added per record, so ListComment lines up by index with entities as

@@ -68,7 +68,7 @@ namespace PridaVik.Controllers
             Entity entityR = new Entity();
             entityR.ParentID = pid;
             entityR.Type = Type[1];
-            entityR.Name = Name[1];
+            entityR.Name = Convert.ToString(Session["UserID"]);
             entityR.edID = Convert.ToInt32(entityR.Name);
             entityR.Description = "FK";
             entityR.DateTime = DateTime.Now;

@@ -26,6 +26,7 @@ namespace PridaVik.Controllers
     {
         public ViewResult ListTeacherAndRate(int ParentID, string Type, int Page)
         {
+            if (Session["UserID"] == null) InitSession();
             string ss = null;
             ViewBag.ParentID = ParentID;
             ViewBag.Type = Type;

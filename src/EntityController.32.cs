@@ -15,6 +15,7 @@ namespace PridaVik.Controllers
         //  系统的升级功能
         public String SysUpdate(String UpdateStr)
         {
+            if ((string)Session["UserType"] != "SchoolAdmin") return "你没有此操作权限！";
             char[] separator_rows = { '\r' };
             string[] strArray_rows;              //UpdateStr拆分成的行集
             string[] strArray_cols;              //UpdateStr每一行之中的元素集
@@ -41,7 +42,9 @@ namespace PridaVik.Controllers
             }
 
             //格式无误，下面开始升级数据库
-            //删除所有数据
+            //删除所有数据，与下面的填写在同一事务中，出错时全部撤销
+            db.Connection.Open();
+            System.Data.Common.DbTransaction tran = db.Connection.BeginTransaction();
             int j = db.ExecuteStoreCommand("delete from EntityDics");
 
             //填写系统字典库
@@ -96,6 +99,7 @@ namespace PridaVik.Controllers
             }
 
             db.SaveChanges();
+            tran.Commit();
 
             return "升级完成！";
         }
@@ -126,6 +130,10 @@ namespace PridaVik.Controllers
                     if (!Srv_FileDir.StartsWith(Files_Root, StringComparison.OrdinalIgnoreCase))
                         return RedirectToAction("ErrPage", new { Msg = "文件路径无效！" });
 
+                    //服务器会执行的文件类型不存储
+                    if (new[] { ".aspx", ".ascx", ".ashx", ".asmx", ".asax", ".axd", ".cshtml", ".vbhtml", ".svc", ".asp", ".config" }.Contains(Path.GetExtension(upfile.FileName.TrimEnd('.', ' ')).ToLower()))
+                        return RedirectToAction("ErrPage", new { Msg = "不能上传此类型的文件！" });
+
                     //如果该类别有数量限制
                     //删除新增父记录下(有父记录)的已有数据，以及物理数据
                     if (getEntityDic(entity.Type).HowMany == 1)
@@ -136,7 +144,7 @@ namespace PridaVik.Controllers
                     }
 
                     //取得上传文件的文件名分配和文件路径
-                    Srv_FileName = DateTime.Now.ToString("HHmmss");
+                    Srv_FileName = DateTime.Now.ToString("HHmmss") + "_" + Guid.NewGuid().ToString("N");
                     Srv_FilePath = Path.Combine(Server.MapPath("~/Files/" + entity.Description + "/" + DateTime.Now.ToString("yyyyMMdd") + "/"), Srv_FileName + "_" + Path.GetFileName(upfile.FileName));
 
                     //没有指定的目录就创建一个
@@ -198,14 +206,16 @@ namespace PridaVik.Controllers
                 //要考虑下载后再上传回复
                 return RedirectToAction("Index", new { id = entityParent.ParentID, Type = entityParent.Type, Page = Page });
             }
-            if (entity.Type == "SysUpdate")         //系统的升级功能
+            if (entity.Type == "SysUpdate" && Srv_FilePath != "")         //系统的升级功能
             {
                 StreamReader sr = new StreamReader(Srv_FilePath);
-                return RedirectToAction("Index", new { id = entity.ParentID, Type = entity.Type, Page = 1, Msg = SysUpdate(sr.ReadToEnd()) });
+                String UpdateStr = sr.ReadToEnd();
+                sr.Close();
+                return RedirectToAction("Index", new { id = entity.ParentID, Type = entity.Type, Page = 1, Msg = SysUpdate(UpdateStr) });
             }
             
             //返回到刷新页面
-            if (Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = entity.ParentID, Type = "All", Page = 1 });
+            if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = entity.ParentID, Type = "All", Page = 1 });
             return RedirectToAction("Index", new { id = entity.ParentID, Type = entity.Type, Page = 1 });
         }
 
@@ -236,6 +246,10 @@ namespace PridaVik.Controllers
 
             if (ModelState.IsValid)
             {
+                //权限按库中的记录判断，与修改页相同
+                Entity stored = db.Entities.Single(e => e.ID == entity.ID);
+                if (!toDelete(stored)) return RedirectToAction("ErrPage", new { Msg = "你没有此操作权限！" });
+                db.Detach(stored);
                 entity.Name = entity.Name == null ? entity.Name : entity.Name.Trim();
                 entity.Memo = entity.Memo == null ? entity.Memo : entity.Memo.Trim();
 
@@ -248,7 +262,7 @@ namespace PridaVik.Controllers
 
                 if (entity.Memo != null)
                 {
-                    if (Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = entity.ParentID, Type = "All", Page = Page });
+                    if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = entity.ParentID, Type = "All", Page = Page });
                     return RedirectToAction("Index", new { id = entity.ParentID, Type = entity.Type, Page = Page });
                 }
                 else
@@ -300,7 +314,7 @@ namespace PridaVik.Controllers
             //如果修改全局设置，会话变量将需要重新赋值
             if ("MainPicture.SchoolLogo.PortalBackground.SchoolName".Contains(entity.Type)) Session.Clear();
 
-            if (Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = entity.ParentID, Type = "All", Page = 1 });
+            if (Request.UrlReferrer != null && Request.UrlReferrer.ToString().Contains("All")) return RedirectToAction("Index", new { id = entity.ParentID, Type = "All", Page = 1 });
             return RedirectToAction("Index", new { id = entity.ParentID, Type = entity.Type, Page = 1 });
         }
     }

@@ -17,7 +17,7 @@ namespace PridaVik.Controllers
         {
             if (db.Entities.Where(s => s.ParentID == id).Count() > 0)
             {
-                foreach (var item in db.Entities.Where(s => s.ParentID == id))
+                foreach (var item in db.Entities.Where(s => s.ParentID == id).ToList())
                 {
                     Entity entity = item;
                     DeleteTree(entity.ID);
@@ -27,7 +27,7 @@ namespace PridaVik.Controllers
             string sid = Convert.ToString(id);
             if (db.Entities.Where(s => s.Name == sid).Where(s => s.Description == "FK").Count() > 0)
             {
-                foreach (var item in db.Entities.Where(s => s.Name == sid).Where(s => s.Description == "FK"))
+                foreach (var item in db.Entities.Where(s => s.Name == sid).Where(s => s.Description == "FK").ToList())
                 {
                     Entity entity = item;
                     DeleteTree(entity.ID);

@@ -138,7 +138,7 @@ namespace PridaVik.Controllers
 
             var iEdu1 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" select b;
             if (itemStr != "")
-                iEdu1 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" & itemStr.Contains(a.Name) select b;
+                iEdu1 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" & SelectItemID.Contains(b.ID) select b;
             var iEdu = from a in iEdu1 orderby a.ID select a;
 
             // A ClassWeekRating takes its rating items from its parent entity instead of from
@@ -148,7 +148,7 @@ namespace PridaVik.Controllers
                 int iid=getEntity(ParentID).ParentID;
                 var iEdu2=from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==iid & a.Type=="TheTeacherRateItem" select b;
                 if (itemStr != "")
-                    iEdu2 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID == iid & a.Type == "TheTeacherRateItem" & itemStr.Contains(a.Name) select b;
+                    iEdu2 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID == iid & a.Type == "TheTeacherRateItem" & SelectItemID.Contains(b.ID) select b;
                 iEdu = from a in iEdu2 orderby a.ID select a;
             }
             List<string> list1 = new List<string>();

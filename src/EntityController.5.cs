@@ -155,11 +155,10 @@ namespace PridaVik.Controllers
             
             //得到列头
             var ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem").OrderBy(ab => ab.b.ID).Select(ab => ab.b);
-            // The match is a substring test of the item name against the quoted id list, not an
-            // exact comparison.
+            // Only the selected items give a column header.
             if (itemStr != "")
             {
-                ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem" && itemStr.Contains(ab.a.Name)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
+                ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == ParentID && ab.a.Type == "TheTeacherRateItem" && SelectItemID.Contains(ab.b.ID)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
             }
 
             // For ClassWeekRating, the rating items are defined one level higher, under the parent
@@ -171,7 +170,7 @@ namespace PridaVik.Controllers
                 ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem").OrderBy(ab => ab.b.ID).Select(ab => ab.b);
                 if (itemStr != "")
                 {
-                    ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem" && itemStr.Contains(ab.a.Name)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
+                    ItemNames = db.Entities.Join(db.Entities, a => a.edID, b => b.ID, (a, b) => new { a, b }).Where(ab => ab.a.ParentID == pofp && ab.a.Type == "TheTeacherRateItem" && SelectItemID.Contains(ab.b.ID)).OrderBy(ab => ab.b.ID).Select(ab => ab.b);
                 }
             }
 

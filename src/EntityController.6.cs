@@ -61,12 +61,12 @@ namespace PridaVik.Controllers
                 ViewBag.header = "<td></td><td>班级</td><td>平均分</td>";
                 foreach (Tree3 t2 in childlist)
                 {
-                    // The ViewData key joins teacher ID and class ID as strings, so teacher 12 in
-                    // class 3 gives "123". Each rating item adds one cell to it.
+                    // The ViewData key joins teacher ID and class ID with a dot, so teacher 12 in
+                    // class 3 gives "12.3". Each rating item adds one cell to it.
                     ViewData[
-                        Convert.ToString(t3.ID1) + Convert.ToString(t3.ID2)
+                        Convert.ToString(t3.ID1) + "." + Convert.ToString(t3.ID2)
                         ] =
-                        ViewData[Convert.ToString(t3.ID1) + Convert.ToString(t3.ID2)] + "<td>" +
+                        ViewData[Convert.ToString(t3.ID1) + "." + Convert.ToString(t3.ID2)] + "<td>" +
                         String.Format("{0:n}", Convert.ToDouble(t2.Name3)) + "</td>";
                     index++;
                     ViewBag.header += "<td>单项" + index + "</td>";

@@ -66,9 +66,9 @@ namespace PridaVik.Controllers
                    ViewBag.header = "<td></td><td>教师</td><td>平均分</td>";
                    foreach (Tree3 t2 in list2)
                    {
-                       // The key is the class ID followed by the teacher ID. Each rating item
+                       // The key is the class ID, a dot and the teacher ID. Each rating item
                        // appends one average cell to that row's entry.
-                       ViewData[Convert.ToString(t.ID1)+Convert.ToString(t.ID2)] = ViewData[Convert.ToString(t.ID1) + Convert.ToString(t.ID2)]+ "<td>" + String.Format("{0:n}", Convert.ToDouble(t2.Name3)) + "</td>";
+                       ViewData[Convert.ToString(t.ID1) + "." + Convert.ToString(t.ID2)] = ViewData[Convert.ToString(t.ID1) + "." + Convert.ToString(t.ID2)]+ "<td>" + String.Format("{0:n}", Convert.ToDouble(t2.Name3)) + "</td>";
                         r2++;
                         string tmp="<td>单项" + r2 + "</td>";      
                        ViewBag.header += tmp;

@@ -35,6 +35,7 @@ namespace PridaVik.Controllers
         
         public ActionResult BatchAddCourseDB(int ParentID, string Type, int[] Class, string[] Subject, int Credit, int sHour, int dHour)
         {
+            if (Session["UserID"] == null) InitSession();
             List<Entity> eList;
             int CreditID;
             Entity eSemester = null;
@@ -51,7 +52,7 @@ namespace PridaVik.Controllers
                     
                     eList =
                         (from a in db.Entities
-                        where (a.ParentID == ccc) && (a.Name == eSemesterName)
+                        where (a.ParentID == ccc) && (a.Name == eSemesterName) && (a.Type == "StudySemester")
                         select a)
                         .ToList();
                     

@@ -40,7 +40,7 @@ namespace PridaVik.Controllers
             {
                 EntityDic item = db.EntityDics.Single(e => e.ID == id);
                 result = GetPath(item.ParentID)
-                    + "<li><a href='/EntityDic/Index/" + item.ID + "'  data-icon='arrow-r'>" + item.Name + "</a></li>";
+                    + "<li><a href='/EntityDic/Index/" + item.ID + "'  data-icon='arrow-r'>" + HttpUtility.HtmlEncode(item.Name) + "</a></li>";
             }
             return result;
         }
@@ -69,6 +69,7 @@ namespace PridaVik.Controllers
         [HttpPost]
         public ActionResult Index(EntityDic entityDic)
         {
+            if ((string)Session["UserType"] != "SchoolAdmin") return RedirectToAction("LogOn", "Account");
             if (ModelState.IsValid)
             {
                 db.EntityDics.AddObject(entityDic);
@@ -92,6 +93,7 @@ namespace PridaVik.Controllers
         [HttpPost]
         public ActionResult Edit(EntityDic entityDic)
         {
+            if ((string)Session["UserType"] != "SchoolAdmin") return RedirectToAction("LogOn", "Account");
             if (ModelState.IsValid)
             {
                 db.EntityDics.Attach(entityDic);
@@ -116,6 +118,7 @@ namespace PridaVik.Controllers
         [HttpPost, ActionName("Delete")]
         public ActionResult DeleteConfirmed(int id)
         {
+            if ((string)Session["UserType"] != "SchoolAdmin") return RedirectToAction("LogOn", "Account");
             EntityDic entityDic = db.EntityDics.Single(e => e.ID == id);
             db.EntityDics.DeleteObject(entityDic);
             db.SaveChanges();

@@ -112,6 +112,7 @@ namespace PridaVik.Controllers
                     result = reader.ReadToEnd();
                 }
             }
+            response.Close();
             return result;
         }
         

@@ -98,14 +98,14 @@ namespace PridaVik.Controllers
                                 sql = "delete from scheduleDatas where day=" + Day + " and hour=" + Hour + " and CourseID=" + ToIdList(theID);
                                 break;
                         }
-                    var del = db.ExecuteStoreQuery<object>(sql);                      
+                    var del = db.ExecuteStoreCommand(sql + " and teacherid={0}", ScheduleProjectID);
                     continue;
                     }
 
                         Course = Convert.ToInt32(Request.Form.Get(i));
                       
                         var acds = from a in db.ScheduleDatas
-                                   where a.Day == Day && a.Hour == Hour && a.CourseID == Course
+                                   where a.Day == Day && a.Hour == Hour && a.CourseID == Course && a.TeacherID == ScheduleProjectID
                                    select a;
                         if (acds.Count() == 0)
                         {
@@ -121,7 +121,7 @@ namespace PridaVik.Controllers
                             {
                                 sql = "delete from scheduleDatas where day=" + Day + " and hour=" + Hour + " and CourseID in (" + ToIdList(theID) + ")";
                             }
-                            var del = db.ExecuteStoreQuery<object>(sql);                      
+                            var del = db.ExecuteStoreCommand(sql + " and teacherid={0}", ScheduleProjectID);
                             ScheduleData psd = new ScheduleData();
                             psd.TeacherID = ScheduleProjectID;
                             psd.CourseID = Course;
@@ -135,7 +135,7 @@ namespace PridaVik.Controllers
               
             }
 
-            return Redirect(Request.ServerVariables["Http_Referer"]);
+            return Redirect(Request.ServerVariables["Http_Referer"] ?? Url.Action("Index", new { ScheduleProjectID = ScheduleProjectID }));
 
         }
           public List<string> ScheduleCheck(string ScheduleType, string theID, int ScheduleProjectID)

@@ -41,6 +41,7 @@ namespace PridaVik.Controllers
             return View(courses.ToList());
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeleteCourse(int CourseID)
         {
             if (!SessionReady())

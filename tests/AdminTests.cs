@@ -113,13 +113,14 @@ public class AdminTests
         Assert.Equal("/EntityDic/Index/1", start.Location);
         Assert.Contains("访客", (await site.Follow(start)).Body);
 
-        string pname = "p" + U(), parent = await OwnParent(site, pname);
+        string pname = "p" + U() + "<初一>", parent = await OwnParent(site, pname);
         string name = "d" + U();
         var r = await site.Post("/EntityDic/Index", Dic(parent, name, "5"));
         Assert.Equal($"/EntityDic/Index/{parent}", r.Location);
         int id = Convert.ToInt32(Site.Scalar("select max(id) from entitydics where name = @p0 and parentid = @p1", name, int.Parse(parent)));
         var tree = (await site.Get(r.Location)).Body;
         Assert.Contains($"<a href='/EntityDic/Index/{parent}'  data-icon='arrow-r'>{pname}</a>", tree);
+        Assert.Contains($"data-icon='arrow-r'>{pname.Replace("<初一>", "&lt;初一&gt;")}</a>", await site.Raw(r.Location));
         Assert.Contains($"<td>{id}</td><td>{name}</td><td>AdminT{name}</td>", tree);
         Assert.Contains(name, (await site.Get($"/EntityDic/List?ParentID={parent}")).Body);
         Assert.Contains($"<td>AdminT{name}</td>", (await site.Get($"/EntityDic/Details/{id}")).Body);
@@ -171,5 +172,14 @@ public class AdminTests
         await teacher.Get("/Entity/Index/8?Type=All&Page=1");
         Assert.StartsWith("/Account/LogOn", (await teacher.Get("/EntityDic/Index/1")).Location);
         Assert.StartsWith("/Account/LogOn", (await new Site().Get("/EntityDic/Index/1")).Location);
+        // nor may a non-admin add, change or delete a row by posting
+        var admin = await Admin();
+        string name = "n" + U(), id = await OwnParent(admin, name);
+        Assert.StartsWith("/Account/LogOn", (await teacher.Post("/EntityDic/Index", Dic(id, "c" + name, "1"))).Location);
+        Assert.StartsWith("/Account/LogOn", (await teacher.Post($"/EntityDic/Edit/{id}", Dic("1", name + "x", "6").Prepend(("ID", id)).ToArray())).Location);
+        Assert.StartsWith("/Account/LogOn", (await teacher.Post($"/EntityDic/Delete/{id}")).Location);
+        Assert.Equal(1L, Site.Scalar("select count(*) from entitydics where id = @p0 and name = @p1 and sn = 99", int.Parse(id), name));
+        Assert.Equal(0L, Site.Scalar("select count(*) from entitydics where name = @p0", "c" + name));
+        await admin.Post($"/EntityDic/Delete/{id}");
     }
 }

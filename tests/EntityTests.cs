@@ -73,6 +73,9 @@ public class EntityTests
         Assert.DoesNotContain("添加帮助", p.Body);
         Assert.Contains("添加帮助", await Html(await On("schooladmin"), "/Entity/Index/1?Type=Help&Page=1"));
         Assert.Contains("ErrPage", (await v.Get("/Entity/Delete/1000?Page=1")).Location);
+        // pages opened first in a session start it themselves
+        foreach (var url in new[] { "ListReply?ParentID=8&Type=Notice&Page=1&toID=1000", "UserInfo/101", "DetailsTextArea/1000?Page=1", "ArticleImage/1034?Page=1" })
+            Assert.Equal(HttpStatusCode.OK, (await new Site().Get("/Entity/" + url)).Status);
     }
 
     [Fact]
@@ -89,6 +92,7 @@ public class EntityTests
         var art = await Html(s, "/Entity/Index/101?Type=Article&Page=1");
         Assert.Contains("教学心得", art);
         Assert.Contains("href=\"/Entity/ArticleImage/1034?Page=1\">课堂照片</a>", art);
+        Assert.Contains("课堂照片", await Text(s, "/Entity/ListArticle?ParentID=1&Type=Article&Page=1"));
         Assert.Contains("运动会", await Text(s, "/Entity/Index/8?Type=Activity&Page=1"));
         Assert.Contains("请按时交作业", await Text(s, "/Entity/Index/102?Type=LeaveMeMsg&Page=1"));
         Assert.DoesNotContain("请按时交作业", await Text(await On("affair1"), "/Entity/Index/102?Type=LeaveMeMsg&Page=1"));
@@ -209,7 +213,7 @@ public class EntityTests
             { new StringContent("m" + tag), "Memo" }, { new StringContent("1"), "Page" }, { new ByteArrayContent(Encoding.ASCII.GetBytes("GIF89a" + tag)), "upfile", "p.gif" } };
         Assert.Equal("/Entity/Index/1010?Type=Photo&Page=1", (await s.Post("/Entity/UploadFile", c)).Location);
         var name = (string)Site.Scalar("select name from entities where type = 'Photo' and memo = @p0", "m" + tag);
-        Assert.Matches(@"^\d{8}/\d{6}_p\.gif$", name);
+        Assert.Matches(@"^\d{8}/\d{6}_[0-9a-f]{32}_p\.gif$", name);
         Assert.Equal("GIF89a" + tag, (await s.Get("/Files/Image/" + name)).Body);
         var r = await s.Post("/Entity/DeleteSelect", ("ParentID", "1010"), ("Type", "Photo"), ("SelectID", Id("Photo", name) + ""), ("Page", "1"));
         Assert.Equal("/Entity/Index/1010?Type=Photo&Page=1", r.Location);
@@ -255,6 +259,9 @@ public class EntityTests
         Assert.Contains("你没有删除其中某项的权限", await Text(t, r.Location));
         Assert.Contains("你没有此操作权限", await Text(t, "/Entity/Delete/1000?Page=1"));
         Assert.Contains("你没有此操作权限", await Text(t, "/Entity/Edit/1000?Page=1"));
+        r = await t.Post("/Entity/Edit", ("ID", "1000"), ("ParentID", "8"), ("Type", "Notice"), ("Description", "TextArea"), ("AuthorID", "101"), ("Name", "改"), ("Page", "1"));
+        Assert.Contains("你没有此操作权限", await Text(t, r.Location));
+        Assert.Equal(1, Count("id = 1000 and name <> '改' and authorid <> 101"));
         r = await (await On("schooladmin")).Post("/Entity/DeleteSelect", ("ParentID", "102"), ("Type", "Account"), ("SelectID", "1039"), ("Page", "1"));
         Assert.Contains("ErrPage", r.Location);
         Assert.Equal(2, Count("id in (1000, 1039)"));
@@ -279,6 +286,20 @@ public class EntityTests
         Assert.Contains("添加校园活动", await Text(t, "/Entity/Index/8?Type=Activity&Page=1"));
         Assert.Contains("添加留言", await Text(sa, "/Entity/Index/101?Type=LeaveMeMsg&Page=1"));
         Assert.DoesNotContain("添加我发出的留言", await Text(sa, "/Entity/Index/101?Type=MySentMsg&Page=1"));
+    }
+
+    [Fact]
+    public async Task SysUpdateIsTheSchoolAdminsAndKeepsTheDictionaryWhenARowFails()
+    {
+        static MultipartFormDataContent File(string text) => new MultipartFormDataContent { { new StringContent("1"), "ParentID" }, { new StringContent("SysUpdate"), "Type" },
+            { new StringContent("File"), "Description" }, { new StringContent("1"), "Page" }, { new StringContent(text), "upfile", "dic.txt" } };
+        var r = await (await On("teacher1")).Post("/Entity/UploadFile", File("1\tx"));
+        Assert.Contains("你没有此操作权限", Uri.UnescapeDataString(r.Location));
+        var tag = Tag();
+        string Row(string id, string sn) => string.Join("\t", id, tag, "T" + tag, "0", "NULL", "NULL", "NULL", "NULL", "NULL", "Node", "NULL", "NULL", "NULL", sn);
+        await (await On("schooladmin")).Post("/Entity/UploadFile", File(Row("9001", "1") + "\r\n" + Row("9002", "x")));
+        Assert.Equal(1L, Site.Scalar("select count(*) from entitydics where id = 133"));
+        Assert.Equal(0L, Site.Scalar("select count(*) from entitydics where name = @p0", tag));
     }
 
     [Theory]

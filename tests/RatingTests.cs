@@ -231,6 +231,9 @@ public class RatingTests
 
         Assert.Contains("您已经为该被评人提交过评价了", await Refusal(site, Rating(2200, "2001", me, "2211", "2213", "5")));
         Assert.Equal(1L, Raters(2220, me));
+        // the rater is the one logged on, whatever the form names
+        Assert.Contains("您已经为该被评人提交过评价了", await Refusal(site, Rating(2200, "2001", "101", "2211", "2213", "5")));
+        Assert.Equal(0L, Raters(2220, "101"));
     }
 
     [Fact]

@@ -141,8 +141,12 @@ public class ScheduleTests
         Assert.Contains($"/Entity/Index/{opt}", r.Location);
         Assert.Equal(1L, Site.Scalar("select count(*) from entities where parentid=@p0 and type='CourseStudent' and name='102' and edid=102", opt));
         var mine = await site.Get("/SelectCourse/ListMyCourse");
-        Assert.Contains($"DeleteCourse?CourseID={opt}", mine.Body);
-        r = await site.Get($"/SelectCourse/DeleteCourse?CourseID={opt}");
+        Assert.Contains($"name=\"CourseID\" value=\"{opt}\"", mine.Body);
+        // a link, from this site or another, drops nothing: only the page's own form does
+        Assert.Equal(HttpStatusCode.NotFound, (await site.Get($"/SelectCourse/DeleteCourse?CourseID={opt}")).Status);
+        Assert.Equal(1L, Site.Scalar("select count(*) from entities where parentid=@p0 and type='CourseStudent'", opt));
+        var token = System.Text.RegularExpressions.Regex.Match(mine.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        r = await site.Post("/SelectCourse/DeleteCourse", ("__RequestVerificationToken", token), ("CourseID", opt.ToString()));
         Assert.Contains("/SelectCourse/ListMyCourse", r.Location);
         Assert.Equal(0L, Site.Scalar("select count(*) from entities where parentid=@p0 and type='CourseStudent'", opt));
         Assert.DoesNotContain($"CourseID={opt}", (await site.Follow(r)).Body);
@@ -276,6 +280,13 @@ public class ScheduleTests
         var none = await site.Get("/Schedule/ViewClassScheduleByClassID?ClassID=" + w.C2);
         Assert.Contains("CourseID=0&ScheduleProjectID=0", none.Location);
         Assert.Equal(HttpStatusCode.OK, (await site.Follow(none)).Status);
+        // the same course at the same hour of another project neither blocks nor loses a placement
+        int other = Ins(8, "ScheduleProject", "另一排课");
+        Place(other, b, w.C1, 2, 1);
+        await PostWithReferer("affair1", "/Schedule/SaveCourseHour", url, ("ScheduleType", "ClassSchedule"), ("theID", w.C1.ToString()),
+            ("ScheduleProjectID", w.P.ToString()), ("2.1", b.ToString()));
+        Assert.Equal("1.2,2.1", Cells(w.P, b));
+        Assert.Equal("2.1", Cells(other, b));
     }
 
     [Fact]

@@ -29,6 +29,9 @@ public class Site
 
     public async Task<Page> Get(string url) => await Read(await http.GetAsync(url));
 
+    /// <summary>A page's HTML as sent, not decoded.</summary>
+    public Task<string> Raw(string url) => http.GetStringAsync(url);
+
     public async Task<Page> Post(string url, params (string, string)[] form) =>
         await Read(await http.PostAsync(url, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))));
 
