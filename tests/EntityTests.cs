@@ -124,7 +124,7 @@ public class EntityTests
         const string memo = "<p>周五<b>准时</b>到校</p>";
         var r = await a.Post("/Entity/UploadFile", ("ParentID", "8"), ("Type", "Notice"), ("Description", "TextArea"), ("Name", n), ("Memo", memo), ("Page", "1"));
         Assert.Equal("/Entity/Index/8?Type=Notice&Page=1", r.Location);
-        Assert.Contains(memo, await Http(a).GetStringAsync(r.Location));
+        Assert.Contains(memo, await a.Raw(r.Location));
         int id = Id("Notice", n);
         var f = await Html(a, $"/Entity/Edit/{id}?Page=1");
         var fields = Hidden(f);
