@@ -1,5 +1,5 @@
 // Stand-in for two namespaces of outside code that cannot be had here: the MvcPaging package
-// (not served by NuGet here) and the Website library. EntityController.3.cs names both in
+// (not served by NuGet here) and the Website library. EntityController.ListTeacherAndRate.cs names both in
 // `using` lines but calls none of their members, so each is an empty namespace declaration.
 namespace MvcPaging
 {
