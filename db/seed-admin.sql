@@ -1,4 +1,4 @@
--- Admin seed (issue 7): ids 4000-4999 in the scaffolded tables.
+-- Admin seed: ids 4000-4999 in the scaffolded tables.
 insert into subschools (id,name) values (4000,'本部');
 insert into sections (id,name,subschoolid) values (4000,'高中部',4000);
 insert into schoolyears (id,name) values (4000,'2024学年');

@@ -1,4 +1,4 @@
--- Entity engine (issue 4): EntityDics 100-199, Entities 1000-1999.
+-- Entity engine: EntityDics 100-199, Entities 1000-1999.
 -- Section 8: notices (ListRichText) and activities (ListDetail, 11 for paging) with their leaf fields, pickers and files.
 -- User pages: info, did list, grade notice, messages, blog, articles, friends. Class: monitor picker. Honor list: awards (search via ListRate). Root: SysUpdate.
 delete from entitydics where id between 100 and 199;

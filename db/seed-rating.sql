@@ -1,4 +1,4 @@
--- Teacher rating (issue 5): entities 2000-2999, entitydics 200-299.
+-- Teacher rating: entities 2000-2999, entitydics 200-299.
 -- Event 2100 (closed, deadline passed) holds the seeded ratings the lists and rankings show; event 2200 is open for new ratings.
 -- The ParentID-0 row of a Type is the one getEntityDic(Type) returns (its picker: Action/FromID/FromType);
 -- the rows under TeacherRate (200) are the menu entries of an event page, Action = the listing action.

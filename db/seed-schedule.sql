@@ -1,4 +1,4 @@
--- Course selection and timetable (issue 6): Entities 3000-3999, EntityDics 300-399.
+-- Course selection and timetable: Entities 3000-3999, EntityDics 300-399.
 -- Section 8: semester 3010, subjects 3020-3025, schedule project 3200. Grade 110: class 3030, grade semester 3100 (course selection).
 insert into entitydics (id,name,type,parentid,description,action,howmany,fromid,fromtype,treeplace,defaultval,r,w,sn) values
 (300,'学期','Semester',6,null,'ListDetail',null,null,null,null,null,null,'TeachingAffairAdmin',32),

@@ -1,4 +1,4 @@
--- Base seed: fixed ids (DESIGN §3), accounts and the tree of school-structure Types (each Type once, under the Type that holds it). Other seed-*.sql files add the rows of their jobs.
+-- Base seed: the fixed ids the code relies on, accounts and the tree of school-structure Types (each Type once, under the Type that holds it). Other seed-*.sql files add the rows of their pages.
 -- Accounts (LogOn appends "1234" to every name but schooladmin): schooladmin/admin123, teacher1/pass123, student1/pass123, affair1/pass123.
 insert into entitydics (id,name,type,parentid,description,action,howmany,fromid,fromtype,treeplace,defaultval,r,w,sn) values
 (1,'访客','Visitor',0,null,'ListDetail',null,null,null,'Node',null,null,null,0),

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace PridaVik.Tests;
 
-/// <summary>Entity engine (issue 4) through the running site; seed rows of db/seed-entity.sql (entities 1000.., entitydics 100..).</summary>
+/// <summary>Entity engine through the running site; seed rows of db/seed-entity.sql (entities 1000.., entitydics 100..).</summary>
 public class EntityTests
 {
     static string Tag() => Guid.NewGuid().ToString("N")[..8];

@@ -64,7 +64,7 @@ public class RatingTests
     static long Raters(int rated, string rater) =>
         (long)Site.Scalar("select count(*) from entities where parentid = @p0 and type = 'TheRater' and name = @p1", rated, rater);
 
-    // ---- one short test a job ----
+    // ---- one short test a page ----
 
     [Fact]
     public async Task ListTeacherAndRateListsTheRatedTeachersByAverage()
