@@ -44,22 +44,22 @@ namespace PridaVik.Controllers
                 int FromParentID = (int)mydic.FromID;
                 switch ((int)FromParentID)
                 {
-                    case -1:
+                    case (int)InputConfigFromPIDType.FromParentID:
                         FromParentID = (int)ParentID;
                         break;
-                    case -2:
+                    case (int)InputConfigFromPIDType.FromGrandpaID:
                         FromParentID = (int)getEntity(ParentID).ParentID;
                         break;
                     case -3:
                         FromParentID = (int)getEntity(getEntity(ParentID).ParentID).ParentID;
                         break;
-                    case -10:
+                    case (int)InputConfigFromPIDType.FromClassID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Class");
                         break;
-                    case -11:
+                    case (int)InputConfigFromPIDType.FromGradeID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Grade");
                         break;
-                    case -12:
+                    case (int)InputConfigFromPIDType.FromSectionID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                         break;
 
@@ -100,13 +100,13 @@ namespace PridaVik.Controllers
                         case -3:
                             FromParentID = (int)getEntity(ParentID).ParentID;
                             break;
-                        case -10:
+                        case (int)InputConfigFromPIDType.FromClassID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Class");
                             break;
-                        case -11:
+                        case (int)InputConfigFromPIDType.FromGradeID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Grade");
                             break;
-                        case -12:
+                        case (int)InputConfigFromPIDType.FromSectionID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                             break;
                     }

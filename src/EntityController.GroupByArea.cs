@@ -26,20 +26,20 @@ namespace PridaVik.Controllers
                 switch (FromParentID)
                 {
                     // -1 means the options hang under the current parent.
-                    case -1:
+                    case (int)InputConfigFromPIDType.FromParentID:
                         FromParentID = ParentID;
                         break;
                     // -2 means they hang under the parent's parent.
-                    case -2:
+                    case (int)InputConfigFromPIDType.FromGrandpaID:
                         FromParentID = getEntity(ParentID).ParentID;
                         break;
-                    case -10://寻找班级 料理特殊情况
+                    case (int)InputConfigFromPIDType.FromClassID://寻找班级 料理特殊情况
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Class");
                         break;
-                    case -11://得到年级
+                    case (int)InputConfigFromPIDType.FromGradeID://得到年级
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Grade");
                         break;
-                    case -12://得到部门
+                    case (int)InputConfigFromPIDType.FromSectionID://得到部门
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                         break;
                 }

@@ -47,19 +47,19 @@ namespace PridaVik.Controllers
                 // the parent ID directly.
                 switch (FromParentID)
                 {
-                    case -1:
+                    case (int)InputConfigFromPIDType.FromParentID:
                         FromParentID = ParentID;
                         break;
-                    case -2:
+                    case (int)InputConfigFromPIDType.FromGrandpaID:
                         FromParentID = getEntity(ParentID).ParentID ;
                         break;
-                    case -10:
+                    case (int)InputConfigFromPIDType.FromClassID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Class");
                         break;
-                    case -11:
+                    case (int)InputConfigFromPIDType.FromGradeID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Grade");
                         break;
-                    case -12:
+                    case (int)InputConfigFromPIDType.FromSectionID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                         break;
                 }
@@ -110,13 +110,13 @@ namespace PridaVik.Controllers
                         case -2:
                             FromParentID = ParentID;
                             break;
-                        case -10:
+                        case (int)InputConfigFromPIDType.FromClassID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Class");
                             break;
-                        case -11:
+                        case (int)InputConfigFromPIDType.FromGradeID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Grade");
                             break;
-                        case -12:
+                        case (int)InputConfigFromPIDType.FromSectionID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                             break;
                     }

@@ -24,17 +24,17 @@ namespace PridaVik.Controllers
       // ancestor. Any other value is used as a literal parent ID.
       switch (FromParentID)
       {
-        case -1:
+        case (int)InputConfigFromPIDType.FromParentID:
           FromParentID = ParentID; break;
-        case -2:
+        case (int)InputConfigFromPIDType.FromGrandpaID:
           // getEntity(ParentID) is dereferenced directly, so a ParentID with no matching record
           // fails here rather than returning an empty list.
           FromParentID = getEntity(ParentID).ParentID; break;
-        case -10:
+        case (int)InputConfigFromPIDType.FromClassID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Class"); break;
-        case -11:
+        case (int)InputConfigFromPIDType.FromGradeID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Grade"); break;
-        case -12:
+        case (int)InputConfigFromPIDType.FromSectionID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Section"); break;
       }
       // FromParentID is the resolved parent at this point; records are matched on both that parent
@@ -65,15 +65,15 @@ namespace PridaVik.Controllers
       // should be made in all three select methods.
       switch (FromParentID)
       {
-        case -1:
+        case (int)InputConfigFromPIDType.FromParentID:
           FromParentID = ParentID; break;
-        case -2:
+        case (int)InputConfigFromPIDType.FromGrandpaID:
           FromParentID = getEntity(ParentID).ParentID; break;
-        case -10:
+        case (int)InputConfigFromPIDType.FromClassID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Class"); break;
-        case -11:
+        case (int)InputConfigFromPIDType.FromGradeID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Grade"); break;
-        case -12:
+        case (int)InputConfigFromPIDType.FromSectionID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Section"); break;
       }
       result = db.Entities.Where(s => s.ParentID == FromParentID).Where(s => s.Type == FromType).ToList();
@@ -99,15 +99,15 @@ namespace PridaVik.Controllers
 
       switch (FromParentID)
       {
-        case -1:
+        case (int)InputConfigFromPIDType.FromParentID:
           FromParentID = ParentID; break;
-        case -2:
+        case (int)InputConfigFromPIDType.FromGrandpaID:
           FromParentID = getEntity(ParentID).ParentID; break;
-        case -10:
+        case (int)InputConfigFromPIDType.FromClassID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Class"); break;
-        case -11:
+        case (int)InputConfigFromPIDType.FromGradeID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Grade"); break;
-        case -12:
+        case (int)InputConfigFromPIDType.FromSectionID:
           FromParentID = GetParentTypeID(getEntity(ParentID), "Section"); break;
       }
       result = db.Entities.Where(s => s.ParentID == FromParentID).Where(s => s.Type == FromType).ToList();
