@@ -30,7 +30,7 @@ namespace PridaVik.Controllers
 
             List<EntityDic> dic = new List<EntityDic>();
 
-            var mydic = getEntityDic(Type); mydic.Name = mydic.Name;
+            var mydic = getEntityDic(Type);
             // 分层选择的类型由分层选择页选取
             if (mydic.Action == "SelectLayer") return RedirectToAction("GroupBySelectListLayer", new { FromParentID = mydic.FromID, FromType = mydic.FromType, ParentID = ParentID, Type = mydic.Type });
 
@@ -42,16 +42,16 @@ namespace PridaVik.Controllers
                 // parent, -3 the grandparent's parent, and -10/-11/-12 walk up to the Class, Grade
                 // or Section ancestor. Any other value is used as an absolute ID.
                 int FromParentID = (int)mydic.FromID;
-                switch ((int)FromParentID)
+                switch (FromParentID)
                 {
                     case (int)InputConfigFromPIDType.FromParentID:
-                        FromParentID = (int)ParentID;
+                        FromParentID = ParentID;
                         break;
                     case (int)InputConfigFromPIDType.FromGrandpaID:
-                        FromParentID = (int)getEntity(ParentID).ParentID;
+                        FromParentID = getEntity(ParentID).ParentID;
                         break;
                     case -3:
-                        FromParentID = (int)getEntity(getEntity(ParentID).ParentID).ParentID;
+                        FromParentID = getEntity(getEntity(ParentID).ParentID).ParentID;
                         break;
                     case (int)InputConfigFromPIDType.FromClassID:
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Class");
@@ -92,13 +92,13 @@ namespace PridaVik.Controllers
                     // ParentID itself and -3 its parent, and -1 is not mapped, so it stays -1 as a
                     // literal ID.
                     int FromParentID = (int)item.FromID;
-                    switch ((int)FromParentID)
+                    switch (FromParentID)
                     {
                         case -2:
-                            FromParentID = (int)ParentID;
+                            FromParentID = ParentID;
                             break;
                         case -3:
-                            FromParentID = (int)getEntity(ParentID).ParentID;
+                            FromParentID = getEntity(ParentID).ParentID;
                             break;
                         case (int)InputConfigFromPIDType.FromClassID:
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Class");

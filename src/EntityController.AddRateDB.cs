@@ -13,7 +13,6 @@ namespace PridaVik.Controllers
         [HttpPost]
         public ActionResult AddRateDB(int[] ParentID, String[] Type, String[] Name, String[] Description)
         {
-            String desc;
             if (Session["UserID"] == null)
                 InitSession();
             //判断是否已经过截止日期
@@ -21,16 +20,14 @@ namespace PridaVik.Controllers
                 if (Convert.ToDateTime(getChildEntity(ParentID[0], "EndDateforTeacherRate").Name + " 23:59:59")<DateTime.Now)
             return RedirectToAction("ErrPage", new { Msg = "已经超出了截止日期，不能提交评分" });
             //判断是否有内容未填写
-            foreach (string i in Name)
+            foreach (string value in Name)
             {
-                desc = i;
-                if (desc == "")
+                if (value == "")
                     return RedirectToAction("ErrPage", new { Msg = "没有填写完整！" });
             }
 
             //判断是否勾选完整
             int j;
-            j = 0;
             for (j = 2; j < ParentID.Count(); j++)
             {
                 if (Request.Form[Type[j]] == null)
@@ -90,7 +87,6 @@ namespace PridaVik.Controllers
                 pid = entityR1.ID;
 
                 //向评分人下添加分项分数组件
-                j = 0;
                 for (j = 2; j < ParentID.Count(); j++)
                     if (Description[j] != "TextArea")
                     {
@@ -110,7 +106,7 @@ namespace PridaVik.Controllers
                         Entity entityR3 = new Entity();
                         entityR3.ParentID = pid;
                         entityR3.Type = Type[j];
-                        entityR3.Memo = Request.Form[Type[j]].ToString();
+                        entityR3.Memo = Request.Form[Type[j]];
                         entityR3.Description = "TextArea";
                         entityR3.edID = Convert.ToInt32(Type[j]);
                         entityR3.DateTime = DateTime.Now;

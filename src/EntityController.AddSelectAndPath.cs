@@ -24,7 +24,7 @@ namespace PridaVik.Controllers
             ViewBag.Type = Type;
             ViewBag.Page = Page;
             Entity entity = new Entity() { ParentID = ParentID, Type = Type };
-            return View(@entity);
+            return View(entity);
         }
 
         // 在库中添加

@@ -19,8 +19,7 @@ namespace PridaVik.Controllers
             {
                 foreach (var item in db.Entities.Where(s => s.ParentID == id).ToList())
                 {
-                    Entity entity = item;
-                    DeleteTree(entity.ID);
+                    DeleteTree(item.ID);
                 }
             }
 
@@ -29,35 +28,33 @@ namespace PridaVik.Controllers
             {
                 foreach (var item in db.Entities.Where(s => s.Name == sid).Where(s => s.Description == "FK").ToList())
                 {
-                    Entity entity = item;
-                    DeleteTree(entity.ID);
+                    DeleteTree(item.ID);
                 }
             }
 
-            Entity entityure = db.Entities.Single(e => e.ID == id);
+            Entity entity = db.Entities.Single(e => e.ID == id);
 
-            if (entityure.Description == "Image" || entityure.Description == "Audio" || entityure.Description == "Video")
+            if (entity.Description == "Image" || entity.Description == "Audio" || entity.Description == "Video")
             {
-                string delURL = Server.MapPath("~/Files/" + entityure.Description + "/") + "" + entityure.Name;
+                string delURL = Server.MapPath("~/Files/" + entity.Description + "/") + entity.Name;
                 try { System.IO.File.Delete(delURL); }
                 catch (Exception e) { }
             }
-            if (entityure.Type == "ParentAccount" || entityure.Type == "CreateAccount")
+            if (entity.Type == "ParentAccount" || entity.Type == "CreateAccount")
             {
-                string suer = Convert.ToString(entityure.ParentID);
-                if (db.Memberships.Where(s => s.Email == suer).Count() > 0)
+                string userID = Convert.ToString(entity.ParentID);
+                if (db.Memberships.Where(s => s.Email == userID).Count() > 0)
                 {
-                    Memberships ms = db.Memberships.Where(s => s.Email == suer).First();
-                    Users us2 = db.Users.Where(s => s.UserId == ms.UserId).First();
+                    Memberships ms = db.Memberships.Where(s => s.Email == userID).First();
+                    Users user = db.Users.Where(s => s.UserId == ms.UserId).First();
                     db.Memberships.DeleteObject(ms);
-                    db.Users.DeleteObject(us2);
+                    db.Users.DeleteObject(user);
                 }
             }
 
-            db.Entities.DeleteObject(entityure);
+            db.Entities.DeleteObject(entity);
             db.SaveChanges();
-            bool action = true;
-            return action;
+            return true;
         }
 
         public ActionResult ChangeVersion(int id)
@@ -95,8 +92,7 @@ namespace PridaVik.Controllers
                 db.ScheduleDatas.DeleteObject(item);
             }
             db.SaveChanges();
-            ActionResult test = RedirectToAction("Index", new { ID = id, TeacherOrStudent = "All", Page = 1 });
-            return test;
+            return RedirectToAction("Index", new { ID = id, TeacherOrStudent = "All", Page = 1 });
         }
 
         public ActionResult AutoScheduleProcess(int id)
@@ -109,8 +105,7 @@ namespace PridaVik.Controllers
 
         public ActionResult AutoScheduleProcessSys(int id)
         {
-            ScheduleController test = new ScheduleController();
-            test.AutoScheduleProcess(id);
+            new ScheduleController().AutoScheduleProcess(id);
             return RedirectToAction("Index", "Schedule", new { ScheduleProjectID = id });
         }
 

@@ -198,11 +198,9 @@ namespace PridaVik.Controllers
             else
                 foreach (int x in SelectID)
                 {
-                    string oNo = "";
                     // Entities marked FK are shown by their organisation name; others by their own
                     // Name plus a space.
-                    oNo=getEntity(x).Description == "FK" ? GetOrgName(Convert.ToString(x)) : getEntity(x).Name + " ";
-                    ViewBag.SelectedObj += oNo;
+                    ViewBag.SelectedObj += getEntity(x).Description == "FK" ? GetOrgName(Convert.ToString(x)) : getEntity(x).Name + " ";
                 }
             int ItemCount = 0;
             // Reruns the ranking query, so the count includes rows hidden from this viewer.

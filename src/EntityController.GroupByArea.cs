@@ -14,7 +14,6 @@ namespace PridaVik.Controllers
             var list = new List<EntityDic>();
             //指定的类型
             var entityDic = getEntityDic(Type);
-            entityDic.Name = entityDic.Name;
             list.Add(entityDic);
 
             if (entityDic.Action == "SelectList" || entityDic.Action == "SelectLayer")
@@ -50,12 +49,12 @@ namespace PridaVik.Controllers
                 // Only the leading run of "FK" rows is rewritten; the loop stops at the first
                 // other row, so FK rows must come first. The Name of an FK row must hold a numeric
                 // ID or Convert.ToInt32 throws.
-                foreach (var var in itemList)
+                foreach (var item in itemList)
                 {
-                    if (var.Description == "FK")
+                    if (item.Description == "FK")
                     {
-                        var.ID = Convert.ToInt32(var.Name);
-                        var.Name = GetOrgName(var.Name);
+                        item.ID = Convert.ToInt32(item.Name);
+                        item.Name = GetOrgName(item.Name);
 
                     }
                     else
@@ -84,12 +83,12 @@ namespace PridaVik.Controllers
             }
             // items is still a query, so this loop runs it once and the SelectList below reads it
             // again. The same leading-FK rule applies here.
-            foreach (var var in items)
+            foreach (var item in items)
             {
-                if (var.Description == "FK")
+                if (item.Description == "FK")
                 {
-                    var.ID = Convert.ToInt32(var.Name);
-                    var.Name = GetOrgName(var.Name);
+                    item.ID = Convert.ToInt32(item.Name);
+                    item.Name = GetOrgName(item.Name);
 
                 }
                 else

@@ -70,8 +70,7 @@ namespace PridaVik.Controllers
                        // appends one average cell to that row's entry.
                        ViewData[Convert.ToString(t.ID1) + "." + Convert.ToString(t.ID2)] = ViewData[Convert.ToString(t.ID1) + "." + Convert.ToString(t.ID2)]+ "<td>" + String.Format("{0:n}", Convert.ToDouble(t2.Name3)) + "</td>";
                         r2++;
-                        string tmp="<td>单项" + r2 + "</td>";      
-                       ViewBag.header += tmp;
+                       ViewBag.header += "<td>单项" + r2 + "</td>";
                    }
                 
            }

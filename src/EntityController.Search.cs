@@ -16,7 +16,6 @@ namespace PridaVik.Controllers
             //构造查询条件
             List<EntityDic> EntityDicList = new List<EntityDic>();
             EntityDic _EntityDic = getEntityDic(Type);
-            _EntityDic.Name = _EntityDic.Name;
             EntityDicList.Add(_EntityDic);
             if (_EntityDic.Action == "SelectList" || _EntityDic.Action == "SelectLayer")
             {
@@ -42,9 +41,8 @@ namespace PridaVik.Controllers
                 List<Entity> aa = (from s in db.Entities
                                    where s.ParentID == FromParentID && s.Type == _EntityDic.FromType
                                    select s).ToList<Entity>();
-                foreach (var s in aa)
+                foreach (var p in aa)
                 {
-                    Entity p = s as Entity;
                     if (p.Description == "FK")
                     {
                         p.ID = Convert.ToInt32(p.Name);
@@ -52,7 +50,7 @@ namespace PridaVik.Controllers
                     }
                     else break;
                 }
-                ViewData[_EntityDic.Type.ToString()] = new SelectList(aa, "ID", "Name");
+                ViewData[_EntityDic.Type] = new SelectList(aa, "ID", "Name");
             }
 
             var items2 = from a in db.Entities
@@ -60,9 +58,8 @@ namespace PridaVik.Controllers
                         where a.ParentID == ParentID && a.Type == "TheTeacherRateItem"
                         orderby b.ID
                         select b;
-            foreach (var s in items2)
+            foreach (var p in items2)
             {
-                Entity p = s as Entity;
                 if (p.Description == "FK")
                 {
                     p.ID = Convert.ToInt32(p.Name);
@@ -83,7 +80,6 @@ namespace PridaVik.Controllers
             //构造查询条件
             List<EntityDic> EntityDicList = new List<EntityDic>();
             EntityDic _EntityDic = getEntityDic(Type);
-            _EntityDic.Name = _EntityDic.Name;
             EntityDicList.Add(_EntityDic);
             if (_EntityDic.Action == "SelectList" || _EntityDic.Action == "SelectLayer")
             {
@@ -109,9 +105,8 @@ namespace PridaVik.Controllers
                 List<Entity> aa = (from s in db.Entities
                                    where s.ParentID == FromParentID && s.Type == _EntityDic.FromType
                                    select s).ToList<Entity>();
-                foreach (var s in aa)
+                foreach (var p in aa)
                 {
-                    Entity p = s as Entity;
                     if (p.Description == "FK")
                     {
                         p.ID = Convert.ToInt32(p.Name);
@@ -119,7 +114,7 @@ namespace PridaVik.Controllers
                     }
                     else break;
                 }
-                ViewData[_EntityDic.Type.ToString()] = new SelectList(aa, "ID", "Name");
+                ViewData[_EntityDic.Type] = new SelectList(aa, "ID", "Name");
             }            
             ViewBag.ContentList = EntityDicList;
             ViewBag.ParentID = ParentID;

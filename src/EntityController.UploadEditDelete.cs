@@ -28,7 +28,6 @@ namespace PridaVik.Controllers
             char[] sep_cols = { '\t' };
             foreach (String row in strArray_rows)
             {
-                String Str = row;
                 strArray_rows[k] = strArray_rows[k].Replace("\n", "");
                 strArray_rows[k] = strArray_rows[k].Trim();
                 strArray_cols = strArray_rows[k].Split(sep_cols);
@@ -37,22 +36,20 @@ namespace PridaVik.Controllers
             }
             if (m_Info != "")//不符合格式， 显示不符合格式的行
             {
-                String m_Info200 = m_Info.Length <= 200 ? m_Info : m_Info.Substring(0, 200);
-                return m_Info200;
+                return m_Info.Length <= 200 ? m_Info : m_Info.Substring(0, 200);
             }
 
             //格式无误，下面开始升级数据库
             //删除所有数据，与下面的填写在同一事务中，出错时全部撤销
             db.Connection.Open();
             System.Data.Common.DbTransaction tran = db.Connection.BeginTransaction();
-            int j = db.ExecuteStoreCommand("delete from EntityDics");
+            db.ExecuteStoreCommand("delete from EntityDics");
 
             //填写系统字典库
             k = 0;
             m_Info = "";
             foreach (String row in strArray_rows)
             {
-                String Str = row;
                 strArray_rows[k] = strArray_rows[k].Replace("\n", "");
                 strArray_rows[k] = strArray_rows[k].Trim();
                 strArray_cols = strArray_rows[k].Split(sep_cols);
@@ -89,7 +86,7 @@ namespace PridaVik.Controllers
 
             //修改父ID
             //取得刚刚修改的数据集合
-            List<EntityDic> rs = db.EntityDics.Select(a => a).ToList();
+            List<EntityDic> rs = db.EntityDics.ToList();
             foreach (EntityDic r in rs)
             {
                 //修改parentID, 只修改不顶层的记录

@@ -98,7 +98,7 @@ namespace PridaVik.Controllers
                                 sql = "delete from scheduleDatas where day=" + Day + " and hour=" + Hour + " and CourseID=" + ToIdList(theID);
                                 break;
                         }
-                    var del = db.ExecuteStoreCommand(sql + " and teacherid={0}", ScheduleProjectID);
+                    db.ExecuteStoreCommand(sql + " and teacherid={0}", ScheduleProjectID);
                     continue;
                     }
 
@@ -121,7 +121,7 @@ namespace PridaVik.Controllers
                             {
                                 sql = "delete from scheduleDatas where day=" + Day + " and hour=" + Hour + " and CourseID in (" + ToIdList(theID) + ")";
                             }
-                            var del = db.ExecuteStoreCommand(sql + " and teacherid={0}", ScheduleProjectID);
+                            db.ExecuteStoreCommand(sql + " and teacherid={0}", ScheduleProjectID);
                             ScheduleData psd = new ScheduleData();
                             psd.TeacherID = ScheduleProjectID;
                             psd.CourseID = Course;
@@ -240,8 +240,8 @@ namespace PridaVik.Controllers
                                        where a.CourseID == CourseID & a.TeacherID == ScheduleProjectID
                                        orderby a.Day, a.Hour
                                        select a).ToList();
-            int result = 0;
-            int result15 = 0;
+            int singleCount = 0;
+            int doubleCount = 0;
             int SameDay = 0;
             int lastHour = 0;
 
@@ -249,24 +249,22 @@ namespace PridaVik.Controllers
             {
                 if ((SameDay == a.Day) && (lastHour == a.Hour - 1))
                 {
-                    result--;
-                    result15++;
-                    SameDay = Convert.ToInt32(a.Day);
+                    singleCount--;
+                    doubleCount++;
+                    SameDay = a.Day;
                     lastHour = 0;
                 }
                 else
                 {
-                    result++;
-                    SameDay = Convert.ToInt32(a.Day);
-                    lastHour = Convert.ToInt32(a.Hour);
+                    singleCount++;
+                    SameDay = a.Day;
+                    lastHour = a.Hour;
                 }
 
 
             }
-            int result2;
-            if (HourType == "80") result2 = result;
-            else result2 = result15;
-            return result2;
+            if (HourType == "80") return singleCount;
+            return doubleCount;
         }
          public ViewResult ViewClassSchedule(int CourseID, int ScheduleProjectID)
          {
@@ -295,7 +293,7 @@ namespace PridaVik.Controllers
                      {
                          if (i > maxDay) maxDay = i;
                          if (j > maxHourAM) maxHourAM = j;
-                         ViewData[(20 + (i)) + "." + j] = 1;
+                         ViewData[(20 + i) + "." + j] = 1;
                      }
 
                  }
@@ -305,7 +303,7 @@ namespace PridaVik.Controllers
                      {
                          if (i > maxDay) maxDay = i;
                          if (j > maxHourPM) maxHourPM = j;
-                         ViewData[(20 + (i)) + "." + j] = 1;
+                         ViewData[(20 + i) + "." + j] = 1;
                      }
 
                  }
@@ -360,7 +358,7 @@ namespace PridaVik.Controllers
                     {
                         if (i > maxDay) maxDay = i;
                         if (j > maxHourAM) maxHourAM = j;
-                        ViewData[(20 + (i)) + "." + j] = 1;
+                        ViewData[(20 + i) + "." + j] = 1;
                     }
 
                 }
@@ -370,7 +368,7 @@ namespace PridaVik.Controllers
                     {
                         if (i > maxDay) maxDay = i;
                         if (j > maxHourPM) maxHourPM = j;
-                        ViewData[(20 + (i)) + "." + j] = 1;
+                        ViewData[(20 + i) + "." + j] = 1;
                     }
 
                 }
@@ -379,8 +377,7 @@ namespace PridaVik.Controllers
             ViewBag.maxHourAM = maxHourAM;
             ViewBag.maxHourPM = maxHourPM;
 
-            ViewResult result = View();
-            return result;
+            return View();
         }
 
 
