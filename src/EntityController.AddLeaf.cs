@@ -64,11 +64,11 @@ namespace PridaVik.Controllers
                         break;
 
                 }
-                List<Entity> parentid = db.Entities.Where(s => s.ParentID == FromParentID && s.Type == mydic.FromType).ToList();
+                List<Entity> choices = db.Entities.Where(s => s.ParentID == FromParentID && s.Type == mydic.FromType).ToList();
                 // The rename stops at the first row whose Description is not "FK", so later FK
                 // rows keep their raw Name.
-                foreach (Entity s in parentid) { if (s.Description == "FK") s.Name = GetOrgName(s.Name); else break; }
-                ViewData[mydic.Type] = new SelectList(parentid, "ID", "Name");
+                foreach (Entity s in choices) { if (s.Description == "FK") s.Name = GetOrgName(s.Name); else break; }
+                ViewData[mydic.Type] = new SelectList(choices, "ID", "Name");
             }
 
             foreach (var item in info)
@@ -110,16 +110,16 @@ namespace PridaVik.Controllers
                             FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                             break;
                     }
-                    var cc = db.Entities.Where(s => s.ParentID == FromParentID && s.Type == item.FromType).ToList();
+                    var choices = db.Entities.Where(s => s.ParentID == FromParentID && s.Type == item.FromType).ToList();
                     // For ClassStudentCheck leave types, only entries whose Name contains either
                     // of the two leave words are listed, replacing the full list fetched just
                     // above.
                     if (Type == "ClassStudentCheck" && item.Type == "ClassStudentCheckType")
                     {
-                        cc = db.Entities.Where(a => a.ParentID == FromParentID && a.Type == item.FromType && (a.Name.Contains("病假") || a.Name.Contains("事假"))).ToList();
+                        choices = db.Entities.Where(a => a.ParentID == FromParentID && a.Type == item.FromType && (a.Name.Contains("病假") || a.Name.Contains("事假"))).ToList();
                     }
-                    foreach (Entity s in cc) { if (s.Description == "FK") s.Name = GetOrgName(s.Name); else break; }
-                    ViewData[item.Type] = new SelectList(cc, "ID", "Name");
+                    foreach (Entity s in choices) { if (s.Description == "FK") s.Name = GetOrgName(s.Name); else break; }
+                    ViewData[item.Type] = new SelectList(choices, "ID", "Name");
                 }
             }
             ViewBag.ContentList = dic;

@@ -40,7 +40,7 @@ namespace PridaVik.Controllers
             // Keeps only students whose count of CourseStudent rows, under OptionalCourse entries
             // of this group, is below minimumC; a student with no such rows counts zero and is
             // listed.
-            var entity = from a in db.Entities
+            var classStudents = from a in db.Entities
                          join b in db.Entities on a.ID equals b.ParentID
                          where a.Type == "Class" && b.Type == "Student"
                          && a.ParentID == gradeid
@@ -62,7 +62,7 @@ namespace PridaVik.Controllers
                              Description2=b.Description
                          };
 
-            foreach (var item in entity)
+            foreach (var item in classStudents)
             {
                 Tree2 tree = new Tree2();
                 tree.ID1 = item.ID1;

@@ -40,11 +40,11 @@ namespace PridaVik.Controllers
                     cName = GetOrgName(item.cName);
                 string authorName = getEntity(item.cAuthorID).Name;
 
-                EntityDic db1 = db.EntityDics.Where(e => e.Type == item.bType).First();
-                bName = "（" + db1.Name + "） " + bName;
+                EntityDic bDic = db.EntityDics.Where(e => e.Type == item.bType).First();
+                bName = "（" + bDic.Name + "） " + bName;
 
-                EntityDic db2 = db.EntityDics.Where(e => e.Type == item.cType).First();
-                cName = db2.Name + "： " + cName;
+                EntityDic cDic = db.EntityDics.Where(e => e.Type == item.cType).First();
+                cName = cDic.Name + "： " + cName;
 
                 list.Add(new Models.Entity
                 {

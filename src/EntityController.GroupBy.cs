@@ -26,27 +26,27 @@ namespace PridaVik.Controllers
             EntityDic dic=getEntityDic(Type);
             string[] types=dic.FromType.Split('.');
             string d = "";
-            string xtj="";
+            string idList="";
             if (SelectID != null)
             {
-                xtj = Convert.ToString(SelectID[0]);
+                idList = Convert.ToString(SelectID[0]);
                 for (int i = 1; i < SelectID.Count(); i++)
-                    xtj += "," + SelectID[i];
+                    idList += "," + SelectID[i];
                 // Keeps only teachers whose Name also appears under one of the selected parents.
                 // When this filter is set, the group statistics further down are computed as well.
-                d = " and Exists (select d.* from Entities as d where d.ParentID in (" + xtj + ") and a.Name=d.Name) ";
+                d = " and Exists (select d.* from Entities as d where d.ParentID in (" + idList + ") and a.Name=d.Name) ";
             }
 
             string itemStr = "";
             if (SelectItemID != null)
             {
                 // Item ids are quoted because they are compared with the text column c.type.
-                xtj = "'" + Convert.ToString(SelectItemID[0]) + "'";
+                idList = "'" + Convert.ToString(SelectItemID[0]) + "'";
                 for (int i = 1; i < SelectItemID.Count(); i++)
                 {
-                    xtj += ",'" + SelectItemID[i] + "'";
+                    idList += ",'" + SelectItemID[i] + "'";
                 }
-                itemStr = " and c.type in (" + xtj + ") ";
+                itemStr = " and c.type in (" + idList + ") ";
             }
 
             ViewBag.ParentID = ParentID;
@@ -62,7 +62,7 @@ namespace PridaVik.Controllers
             var data = db.ExecuteStoreQuery<DynamicData>(st).ToList();
             ViewBag.Datalist = data;
 
-            List<Entity> MMlist = new List<Entity>();
+            List<Entity> AvgDatalist = new List<Entity>();
             int MyRank = 0;
             bool bSplitGDataList = false;
             foreach (DynamicData entity in data)
@@ -110,7 +110,7 @@ namespace PridaVik.Controllers
                     if (bSplitGDataList)
                         e.Name = "排名（" + MyRank + "）" + e.Name;
 
-                    MMlist.Add(e);
+                    AvgDatalist.Add(e);
                 }
             }
             // Per-item averages over every TheRater record two levels below ParentID. This covers
@@ -131,67 +131,67 @@ namespace PridaVik.Controllers
 
                 // The blank first cell lines this row up under the overall-average column of the
                 // teacher rows.
-                MMlist.Add(new Entity() { ID = 0, Name = "单项总平均分", Memo = "<td width=50> </td>" + strx });
+                AvgDatalist.Add(new Entity() { ID = 0, Name = "单项总平均分", Memo = "<td width=50> </td>" + strx });
             }
-            ViewBag.AvgDatalist = MMlist;
+            ViewBag.AvgDatalist = AvgDatalist;
 
 
-            var iEdu1 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" select b;
+            var rateItems = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" select b;
             if (itemStr != "")
-                iEdu1 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" & SelectItemID.Contains(b.ID) select b;
-            var iEdu = from a in iEdu1 orderby a.ID select a;
+                rateItems = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==ParentID & a.Type == "TheTeacherRateItem" & SelectItemID.Contains(b.ID) select b;
+            var orderedItems = from a in rateItems orderby a.ID select a;
 
             // A ClassWeekRating takes its rating items from its parent entity instead of from
             // ParentID itself.
             if (getEntity(ParentID).Type=="ClassWeekRating")
             {
-                int iid=getEntity(ParentID).ParentID;
-                var iEdu2=from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==iid & a.Type=="TheTeacherRateItem" select b;
+                int pofp=getEntity(ParentID).ParentID;
+                var parentRateItems=from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID==pofp & a.Type=="TheTeacherRateItem" select b;
                 if (itemStr != "")
-                    iEdu2 = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID == iid & a.Type == "TheTeacherRateItem" & SelectItemID.Contains(b.ID) select b;
-                iEdu = from a in iEdu2 orderby a.ID select a;
+                    parentRateItems = from a in db.Entities join b in db.Entities on a.edID equals b.ID where a.ParentID == pofp & a.Type == "TheTeacherRateItem" & SelectItemID.Contains(b.ID) select b;
+                orderedItems = from a in parentRateItems orderby a.ID select a;
             }
             List<string> list1 = new List<string>();
-            foreach (Entity entity in iEdu)
+            foreach (Entity entity in orderedItems)
                 list1.Add(entity.Name);
             ViewBag.ItemNameList = list1;
 
 
-            List<Entity> MList = new List<Entity>();
-            string sqty = "";
+            List<Entity> MMDatalist = new List<Entity>();
+            string sql = "";
             // Group highest, average and lowest scores are produced only when groups were
             // selected. Otherwise only the school-wide three are shown.
             if (d != "")
             {
                 // The aggregate always returns exactly one row, so First() has a row to read.
                 // isnull turns the result into 0 when no teacher matches.
-                sqty = "SELECT        isnull(Max(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE        a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + d + "  GROUP BY a.ID,a.Name) AS g ";
-                data = db.ExecuteStoreQuery<DynamicData>(sqty).ToList();
-                MList.Add(new Entity() { ID = 0, Name = "最高平均分 " + string.Format("{0:n}", data.First().Expr1) });
+                sql = "SELECT        isnull(Max(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE        a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + d + "  GROUP BY a.ID,a.Name) AS g ";
+                data = db.ExecuteStoreQuery<DynamicData>(sql).ToList();
+                MMDatalist.Add(new Entity() { ID = 0, Name = "最高平均分 " + string.Format("{0:n}", data.First().Expr1) });
 
-                sqty = "SELECT        isnull(avg(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE        a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + d + "  GROUP BY a.ID,a.Name) AS g ";
-                data = db.ExecuteStoreQuery<DynamicData>(sqty).ToList();
-                MList.Add(new Entity() { ID = 0, Name = "本组平均分 " + string.Format("{0:n}", data.First().Expr1) });
+                sql = "SELECT        isnull(avg(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE        a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + d + "  GROUP BY a.ID,a.Name) AS g ";
+                data = db.ExecuteStoreQuery<DynamicData>(sql).ToList();
+                MMDatalist.Add(new Entity() { ID = 0, Name = "本组平均分 " + string.Format("{0:n}", data.First().Expr1) });
 
-                sqty = "SELECT        isnull(Min(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE        a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + d + "  GROUP BY a.ID,a.Name) AS g ";
-                data = db.ExecuteStoreQuery<DynamicData>(sqty).ToList();
-                MList.Add(new Entity() { ID = 0, Name = "最低平均分 " + string.Format("{0:n}", data.First().Expr1) });
+                sql = "SELECT        isnull(Min(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE        a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + d + "  GROUP BY a.ID,a.Name) AS g ";
+                data = db.ExecuteStoreQuery<DynamicData>(sql).ToList();
+                MMDatalist.Add(new Entity() { ID = 0, Name = "最低平均分 " + string.Format("{0:n}", data.First().Expr1) });
             }
 
             // This is the same aggregate without the group filter d, so it covers every teacher
             // under ParentID.
-            sqty = "SELECT        isnull(Max(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + "  GROUP BY a.ID,a.Name) AS g ";
-            data = db.ExecuteStoreQuery<DynamicData>(sqty).ToList();
-            MList.Add(new Entity() { ID = 0, Name = "全校最高平均分 " + string.Format("{0:n}", data.First().Expr1) });
+            sql = "SELECT        isnull(Max(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + "  GROUP BY a.ID,a.Name) AS g ";
+            data = db.ExecuteStoreQuery<DynamicData>(sql).ToList();
+            MMDatalist.Add(new Entity() { ID = 0, Name = "全校最高平均分 " + string.Format("{0:n}", data.First().Expr1) });
 
-            sqty = "SELECT        isnull(avg(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE  a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + "  GROUP BY a.ID,a.Name) AS g ";
-            data = db.ExecuteStoreQuery<DynamicData>(sqty).ToList();
-            MList.Add(new Entity() { ID = 0, Name = "全校平均分 " + string.Format("{0:n}", data.First().Expr1) });
+            sql = "SELECT        isnull(avg(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE  a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + "  GROUP BY a.ID,a.Name) AS g ";
+            data = db.ExecuteStoreQuery<DynamicData>(sql).ToList();
+            MMDatalist.Add(new Entity() { ID = 0, Name = "全校平均分 " + string.Format("{0:n}", data.First().Expr1) });
 
-            sqty = "SELECT        isnull(Min(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE  a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + "  GROUP BY a.ID,a.Name) AS g ";
-            data = db.ExecuteStoreQuery<DynamicData>(sqty).ToList();
-            MList.Add(new Entity() { ID = 0, Name = "全校最低平均分 " + string.Format("{0:n}", data.First().Expr1) });
-            ViewBag.MMDatalist = MList;
+            sql = "SELECT        isnull(Min(g.Expr1),0) as Expr1 FROM            (SELECT    a.ID,    a.Name, AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID  WHERE  a.ParentID = " + ParentID + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1" + itemStr + "  GROUP BY a.ID,a.Name) AS g ";
+            data = db.ExecuteStoreQuery<DynamicData>(sql).ToList();
+            MMDatalist.Add(new Entity() { ID = 0, Name = "全校最低平均分 " + string.Format("{0:n}", data.First().Expr1) });
+            ViewBag.MMDatalist = MMDatalist;
 
             if (SelectID == null)
                 ViewBag.SelectedObj = "全校";

@@ -97,7 +97,7 @@ namespace PridaVik.Controllers
                 {
                     string temp = "";
                     double rateSum = 0;
-                    // Starts at 1, so the loop ends at item count + 1. Line 91 subtracts it back,
+                    // Starts at 1, so the loop ends at item count + 1. The line after the loop subtracts it back,
                     // so 3 items give 4 and then ItemCount 3. ItemCount is overwritten for each
                     // entity, so the last entity's count is the one the view sees.
                     int itemCount = 1;

@@ -25,16 +25,16 @@ namespace PridaVik.Controllers
             // nor refresh it.
             if (BriefPage == null & Session["platfromMenuList"] == null)
             {
-                List<EntityDic> evl = new List<EntityDic>();
-                List<EntityDic> evm = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == "Section" & h.b.SN < 500).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+                List<EntityDic> platformMenu = new List<EntityDic>();
+                List<EntityDic> sectionDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == "Section" & h.b.SN < 500).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
                 // Subsystems 2 and 3 get the Section's base entries (SN below 10) plus their own
                 // band, 30–35 or 40–59.
-                if (entity.Type == "Section" & Session["SysID"] == "2") evm = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & (h.b.SN < 10 || (h.b.SN >= 30 & h.b.SN <= 35))).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
-                if (entity.Type == "Section" & Session["SysID"] == "3") evm = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & (h.b.SN < 10 || (h.b.SN >= 40 & h.b.SN <= 59))).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+                if (entity.Type == "Section" & Session["SysID"] == "2") sectionDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & (h.b.SN < 10 || (h.b.SN >= 30 & h.b.SN <= 35))).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+                if (entity.Type == "Section" & Session["SysID"] == "3") sectionDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & (h.b.SN < 10 || (h.b.SN >= 40 & h.b.SN <= 59))).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
                 // Read rights for the platform menu are checked against item 8, not the item being
                 // shown, so the cached list does not depend on which page built it.
-                foreach (EntityDic c in evm) if (toRead(8, c.Type, c.R)) evl.Add(c);
-                Session["platfromMenuList"] = evl;
+                foreach (EntityDic c in sectionDics) if (toRead(8, c.Type, c.R)) platformMenu.Add(c);
+                Session["platfromMenuList"] = platformMenu;
             }
 
             ViewBag.BriefPage = BriefPage;
@@ -48,23 +48,23 @@ namespace PridaVik.Controllers
                 ViewBag.ParentAction = this.getEntityDic(entity.Type).Action;
             }
 
-            List<EntityDic> evn = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.SN < 500).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+            List<EntityDic> childDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.SN < 500).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
 
-            if (entity.Type == "Section") evn = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.SN <= 1).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+            if (entity.Type == "Section") childDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.SN <= 1).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
 
             string Name = entity.Name;
             if (entity.Description == "FK") { Name = GetOrgName(entity.Name); }
 
             // A synthetic "All" entry always heads the menu, using the item's name as its caption.
             menuList.Add(new EntityDic() { Type = "All", Name = Name + "：", Description = entity.Description });
-            foreach (EntityDic c in evn) if (toRead(id, c.Type, c.R)) menuList.Add(c);
+            foreach (EntityDic c in childDics) if (toRead(id, c.Type, c.R)) menuList.Add(c);
 
             ViewBag.menuList = menuList;
             if (Type == null) Type = "All";
             ViewBag.Write = false;
             if (Type != "All")
             {
-                evn = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => (h.a.Type == entity.Type & h.b.Type == Type) & h.b.SN < 500).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+                childDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => (h.a.Type == entity.Type & h.b.Type == Type) & h.b.SN < 500).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
                 // First throws when Type is not a child of this entity's type in EntityDics, so a
                 // Type passed in the URL must be one the menu can offer.
                 EntityDic typeDic = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.Type == Type).Select(h => h.b).First();
@@ -74,10 +74,10 @@ namespace PridaVik.Controllers
             {
                 // The All view shows only the base entries (SN 0–1) and children flagged ShowInAll
                 // or ShowLeaf.
-                evn = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.SN < 500 & (h.b.SN <= 1 || h.b.Description.Contains("ShowInAll") || h.b.Description.Contains("ShowLeaf"))).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
+                childDics = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(h => h.a.Type == entity.Type & h.b.SN < 500 & (h.b.SN <= 1 || h.b.Description.Contains("ShowInAll") || h.b.Description.Contains("ShowLeaf"))).OrderBy(h => h.b.SN).ThenBy(h => h.b.ID).Select(h => h.b).ToList();
             }
 
-            foreach (EntityDic c in evn)
+            foreach (EntityDic c in childDics)
             {
                 // For a Section in the All view each subsystem sees only its own SN band: 0–1 for
                 // 1, 30–39 for 2 and 40–49 for 3.

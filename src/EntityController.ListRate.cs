@@ -23,7 +23,7 @@ namespace PridaVik.Controllers
             ViewBag.Page = Page;
             ViewBag.TeacherName=GetOrgName( Convert.ToString(ParentID));
             List<Entity> entities = db.Entities.Where(s => s.ID == 0).ToList();
-            List<string> stus = new List<string>();
+            List<string> comments = new List<string>();
             // A stored query in Session["Qs"] replaces the default filter for this request only.
             // It is cleared right after reading, so a reload falls back to ParentID and Type.
             string Qstr = (string)Session["Qs"];
@@ -105,9 +105,9 @@ namespace PridaVik.Controllers
                 }
                 // One entry is added per record, so ListComment lines up by index with entities as
                 // they are before the summary row.
-                stus.Add(que);
+                comments.Add(que);
             }
-            ViewBag.ListComment = stus;
+            ViewBag.ListComment = comments;
             //將所有值、備註丟到View去List 
             string s1 = "select e.name as Name,g.Expr1 as Expr1  from (select b.type, Avg(Cast(b.name as float)) as Expr1 from Entities a, Entities b where a.ParentID=" + ParentID + " and a.id=b.parentid and b.Type<>'RateText' and ISNUMERIC(b.name)=1 group by b.Type) as g,Entities as e where cast(g.Type as int)=e.id ";
             var dd = db.ExecuteStoreQuery<DynamicData>(s1).ToList();
@@ -126,19 +126,19 @@ namespace PridaVik.Controllers
             }
             ViewBag.TreePlace = typeEntityDic.TreePlace;//看顯示樹狀結構或是下拉式選單
 
-            int a1 = 0;
+            int recordCount = 0;
             if (ParentID == 1)
-                a1 = db.Entities.Where(s => s.Type == Type).Count();
+                recordCount = db.Entities.Where(s => s.Type == Type).Count();
             else
             {
-                if (Qstr != null) a1 = db.ExecuteStoreQuery<Entity>(Qstr).Count();
+                if (Qstr != null) recordCount = db.ExecuteStoreQuery<Entity>(Qstr).Count();
                 else
-                    a1 = db.Entities.Where(s => s.ParentID == (ParentID) && s.Type == Type).Count();
+                    recordCount = db.Entities.Where(s => s.ParentID == (ParentID) && s.Type == Type).Count();
             }
-            ViewBag.RecordCount = a1;
+            ViewBag.RecordCount = recordCount;
             ViewBag.AllCount = db.Entities.Where(s => s.ParentID == (ParentID) && s.Type == Type).Count();
             // Page count rounds up. For example, 401 records gives 3 pages.
-            ViewBag.pageCount = a1 / 200 + ((a1 % 200 > 0) ? 1 : 0);
+            ViewBag.pageCount = recordCount / 200 + ((recordCount % 200 > 0) ? 1 : 0);
             // Count() > 1 excludes the case where the only row is the summary row.
             if (entities.Count() > 1) ViewBag.Delete = toDelete(entities.First());
             else ViewBag.Delete = false;

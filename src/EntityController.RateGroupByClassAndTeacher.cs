@@ -31,13 +31,13 @@ namespace PridaVik.Controllers
            List<Tree3> list = db.ExecuteStoreQuery<Tree3>(sql).ToList();
 
            // The rank resets to 0 whenever the class changes. The outer query sorts by class and
-           // then by average, highest first, so r1 is the teacher's place within that class.
-           int r1 = 0,lastp=0;
+           // then by average, highest first, so rank is the teacher's place within that class.
+           int rank = 0,lastClassID=0;
            foreach (Tree3 t in list)
            {
-               if (lastp != t.ID1) r1 = 0;
-               r1++;
-               lastp = t.ID1;
+               if (lastClassID != t.ID1) rank = 0;
+               rank++;
+               lastClassID = t.ID1;
                t.Name1 = "";
                    // Name2 still holds the rated entity's Name here, which is compared to the
                    // session UserID as a user ID. This check must run before Name2 is overwritten
@@ -49,7 +49,7 @@ namespace PridaVik.Controllers
                        // Only the rated teacher sees their own rank prefix, e.g. "(2)". Managers
                        // and admins see the name without it.
                        if (Convert.ToString(Session["UserID"]) == t.Name2) 
-                           t.Name2 = "(" + r1 + ")" + GetPath(Convert.ToInt32(t.Name2), 2);
+                           t.Name2 = "(" + rank + ")" + GetPath(Convert.ToInt32(t.Name2), 2);
                        else 
                            t.Name2 = GetPath(Convert.ToInt32(t.Name2), 2);
                    }
@@ -62,15 +62,15 @@ namespace PridaVik.Controllers
 
                    sql = "SELECT g.classid as ID1, g.ID AS ID2, n.Name as Name2,CAST(g.Type AS int) as ID3, CAST(g.Expr1 AS varchar) as Name3 FROM            (SELECT  class.id as classid,a.ID,a.Name, c.Type,  AVG(CAST(c.Name AS float)) AS Expr1  FROM           Entities AS a INNER JOIN                    Entities AS b ON a.ID = b.ParentID INNER JOIN                   Entities AS c ON b.ID = c.ParentID inner join       Entities as student on b.name=student.name inner join      Entities as class on student.ParentID=class.ID   WHERE        a.ParentID = " + ParentID + " and class.id = " + t.ID1 + " and a.id = " + t.ID2 + " and c.Type<>'RateText' and ISNUMERIC(c.name)=1 and student.Type='Student'   GROUP BY class.id, a.ID,a.Name,c.Type) AS g LEFT OUTER JOIN  Entities AS n ON CAST(g.Name AS int) = n.ID";
                    List<Tree3> list2 = db.ExecuteStoreQuery<Tree3>(sql).ToList();
-                   int r2=0;
+                   int itemIndex=0;
                    ViewBag.header = "<td></td><td>教师</td><td>平均分</td>";
                    foreach (Tree3 t2 in list2)
                    {
                        // The key is the class ID, a dot and the teacher ID. Each rating item
                        // appends one average cell to that row's entry.
                        ViewData[Convert.ToString(t.ID1) + "." + Convert.ToString(t.ID2)] = ViewData[Convert.ToString(t.ID1) + "." + Convert.ToString(t.ID2)]+ "<td>" + String.Format("{0:n}", Convert.ToDouble(t2.Name3)) + "</td>";
-                        r2++;
-                       ViewBag.header += "<td>单项" + r2 + "</td>";
+                        itemIndex++;
+                       ViewBag.header += "<td>单项" + itemIndex + "</td>";
                    }
                 
            }

@@ -18,7 +18,7 @@ namespace PridaVik.Controllers
                            where s.ParentID == toID && s.Type=="Reply"
                            orderby s.ID descending
                            select s;
-            List<Entity> Files = dbentity.Take(10).ToList();
+            List<Entity> replies = dbentity.Take(10).ToList();
             ViewBag.Type = Type;
             ViewBag.ParentID = ParentID;
             ViewBag.Page = Page;
@@ -26,7 +26,7 @@ namespace PridaVik.Controllers
             if ((int)Session["UserID"] > 0)
                 ViewBag.Write = true;
             else ViewBag.Write = false;
-            return View(Files);
+            return View(replies);
         }
 
 

@@ -35,21 +35,21 @@ namespace PridaVik.Controllers
             // 2、判断对象的父对象是否有授权删除字段
             int UserID = (int)Session["UserID"];
             if (UserID == 0) return false;
-            EntityDic ies;
+            EntityDic dic;
             string u = null;
             if (entity.ParentID > 0)
             {
 
                 string PType = this.getEntity(entity.ParentID).Type;
-                ies = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(a => a.a.Type == PType && a.b.Type == entity.Type).Select(a => a.b).First();
+                dic = db.EntityDics.Join(db.EntityDics, a => a.ID, b => b.ParentID, (a, b) => new { a, b }).Where(a => a.a.Type == PType && a.b.Type == entity.Type).Select(a => a.b).First();
             }
             else
-            { ies = this.getEntityDic(entity.Type); }
-            if (ies.W == null) return false;
-            u = ies.W;
+            { dic = this.getEntityDic(entity.Type); }
+            if (dic.W == null) return false;
+            u = dic.W;
             if (u.Contains("DelAll"))
             {
-                if (this.toWrite(this.getEntity(entity.ParentID), ies))
+                if (this.toWrite(this.getEntity(entity.ParentID), dic))
                     return true;
             }
 

@@ -38,10 +38,10 @@ namespace PridaVik.Controllers
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                         break;
                 }
-                List<Entity> aa = (from s in db.Entities
+                List<Entity> itemList = (from s in db.Entities
                                    where s.ParentID == FromParentID && s.Type == _EntityDic.FromType
                                    select s).ToList<Entity>();
-                foreach (var p in aa)
+                foreach (var p in itemList)
                 {
                     if (p.Description == "FK")
                     {
@@ -50,7 +50,7 @@ namespace PridaVik.Controllers
                     }
                     else break;
                 }
-                ViewData[_EntityDic.Type] = new SelectList(aa, "ID", "Name");
+                ViewData[_EntityDic.Type] = new SelectList(itemList, "ID", "Name");
             }
 
             var items2 = from a in db.Entities
@@ -102,10 +102,10 @@ namespace PridaVik.Controllers
                         FromParentID = GetParentTypeID(getEntity(ParentID), "Section");
                         break;
                 }
-                List<Entity> aa = (from s in db.Entities
+                List<Entity> itemList = (from s in db.Entities
                                    where s.ParentID == FromParentID && s.Type == _EntityDic.FromType
                                    select s).ToList<Entity>();
-                foreach (var p in aa)
+                foreach (var p in itemList)
                 {
                     if (p.Description == "FK")
                     {
@@ -114,7 +114,7 @@ namespace PridaVik.Controllers
                     }
                     else break;
                 }
-                ViewData[_EntityDic.Type] = new SelectList(aa, "ID", "Name");
+                ViewData[_EntityDic.Type] = new SelectList(itemList, "ID", "Name");
             }            
             ViewBag.ContentList = EntityDicList;
             ViewBag.ParentID = ParentID;
@@ -144,14 +144,14 @@ namespace PridaVik.Controllers
                         SearchString += " and a" + i + ".Name like '%" + EscapeSql(this.Request.Form.Get(i)) + "%' ";
                     else //若子检索有多个
                     {
-                        String tempString5 = "";
-                        for (int tempInt5 = 0; tempInt5 < this.Request.Form.Get(i).Split(',').Count(); tempInt5++)
+                        String nameLike = "";
+                        for (int k = 0; k < this.Request.Form.Get(i).Split(',').Count(); k++)
                         {
-                            if (tempInt5 > 0)
-                                tempString5 += " or ";
-                            tempString5 += " a" + i + ".Name like '%" + EscapeSql(this.Request.Form.Get(i).Split(',')[tempInt5]) + "%'";
+                            if (k > 0)
+                                nameLike += " or ";
+                            nameLike += " a" + i + ".Name like '%" + EscapeSql(this.Request.Form.Get(i).Split(',')[k]) + "%'";
                         }
-                        SearchString += " and (" + tempString5 + ") ";
+                        SearchString += " and (" + nameLike + ") ";
                     }
                 }
                 else
@@ -167,14 +167,14 @@ namespace PridaVik.Controllers
                         SearchString += " and b" + i + ".Name like '" + EscapeSql(this.Request.Form.Get(i)) + "%' ";
                     else //若子检索有多个
                     {
-                        String tempString1 = "";
-                        for (int tempInt1 = 0; tempInt1 < this.Request.Form.Get(i).Split(',').Count(); tempInt1++)
+                        String nameEquals = "";
+                        for (int k = 0; k < this.Request.Form.Get(i).Split(',').Count(); k++)
                         {
-                            if (tempInt1 > 0)
-                                tempString1 += " or ";
-                            tempString1 += " b" + i + ".Name= '" + EscapeSql(this.Request.Form.Get(i).Split(',')[tempInt1]) + "'";
+                            if (k > 0)
+                                nameEquals += " or ";
+                            nameEquals += " b" + i + ".Name= '" + EscapeSql(this.Request.Form.Get(i).Split(',')[k]) + "'";
                         }
-                        SearchString += " and (" + tempString1 + ")";
+                        SearchString += " and (" + nameEquals + ")";
                     }
                 }
             }

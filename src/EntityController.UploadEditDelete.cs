@@ -225,10 +225,10 @@ namespace PridaVik.Controllers
             if (entity.Description == "FK")                         //外键, 要填记录成员ID
             {
                 var entityDic = db.EntityDics.Single(e => e.Type == entity.Type);
-                var Students = db.Entities.Where(s => s.ParentID == entityDic.FromID).Where(s => s.Type == entityDic.FromType).ToList();
-                foreach (var s in Students)
+                var choices = db.Entities.Where(s => s.ParentID == entityDic.FromID).Where(s => s.Type == entityDic.FromType).ToList();
+                foreach (var s in choices)
                     if (s.Description == "FK") s.Name = GetOrgName(s.Name);
-                ViewBag.Name = new SelectList(Students, "ID", "Name", entity.Name);
+                ViewBag.Name = new SelectList(choices, "ID", "Name", entity.Name);
             }
 
             ViewBag.ID = id;

@@ -37,22 +37,22 @@ namespace PridaVik.Controllers
         {
             if (Session["UserID"] == null) InitSession();
             List<Entity> eList;
-            int CreditID;
+            int courseID;
             Entity eSemester = null;
 
             string eSemesterName = getEntity(ParentID).Name;
 
             for (int c = 0; c < Class.Length; c++)
             {
-                int ccc = Class[c];
+                int classID = Class[c];
 
                 for (int s = 0; s < Subject.Length; s++)
                 {
-                    string sss = Subject[s];
+                    string subject = Subject[s];
                     
                     eList =
                         (from a in db.Entities
-                        where (a.ParentID == ccc) && (a.Name == eSemesterName) && (a.Type == "StudySemester")
+                        where (a.ParentID == classID) && (a.Name == eSemesterName) && (a.Type == "StudySemester")
                         select a)
                         .ToList();
                     
@@ -61,7 +61,7 @@ namespace PridaVik.Controllers
                         Entity eClassTerm = new Entity
                         {
 
-                            ParentID = ccc,
+                            ParentID = classID,
                             Name = eSemesterName,
                             Type = "StudySemester",
                             Description = "FK",
@@ -76,7 +76,7 @@ namespace PridaVik.Controllers
 
                     eSemester =
                         (from a in db.Entities
-                         where (a.ParentID == ccc) && (a.Name == eSemesterName) && (a.Type == "StudySemester")
+                         where (a.ParentID == classID) && (a.Name == eSemesterName) && (a.Type == "StudySemester")
                          select a)
                         .First();
 
@@ -84,10 +84,10 @@ namespace PridaVik.Controllers
                     {
 
                         ParentID = eSemester.ID,
-                        Name = sss,
+                        Name = subject,
                         Type = "Course",
                         Description = "FK",
-                        edID = Convert.ToInt32(sss),
+                        edID = Convert.ToInt32(subject),
                         AuthorID = (int)Session["UserID"],
                         DateTime = DateTime.Now,
                     };
@@ -95,9 +95,9 @@ namespace PridaVik.Controllers
                     db.Entities.AddObject(eCourse);
                     db.SaveChanges();
 
-                    CreditID =
+                    courseID =
                     (from a in db.Entities
-                     where (a.ParentID == eSemester.ID) && (a.Type == "Course") && (a.Name == sss)
+                     where (a.ParentID == eSemester.ID) && (a.Type == "Course") && (a.Name == subject)
                      orderby a.ID descending
                      select a)
                      .First()
@@ -106,7 +106,7 @@ namespace PridaVik.Controllers
                     Entity eCredit = new Entity
                     {
 
-                        ParentID = CreditID,
+                        ParentID = courseID,
                         Name = Convert.ToString(Credit),
                         Type = "Credit",
                         AuthorID = (int)Session["UserID"],
@@ -120,7 +120,7 @@ namespace PridaVik.Controllers
                         Entity eCWH = new Entity
                         {
 
-                            ParentID = CreditID,
+                            ParentID = courseID,
                             Name = "80",
                             Type = "WeekClassHour",
                             Description = "FK",
@@ -137,7 +137,7 @@ namespace PridaVik.Controllers
                         Entity eCWH = new Entity
                         {
 
-                            ParentID = CreditID,
+                            ParentID = courseID,
                             Name = "81",
                             Type = "WeekClassHour",
                             Description = "FK",

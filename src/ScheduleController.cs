@@ -104,10 +104,10 @@ namespace PridaVik.Controllers
 
                         Course = Convert.ToInt32(Request.Form.Get(i));
                       
-                        var acds = from a in db.ScheduleDatas
+                        var placed = from a in db.ScheduleDatas
                                    where a.Day == Day && a.Hour == Hour && a.CourseID == Course && a.TeacherID == ScheduleProjectID
                                    select a;
-                        if (acds.Count() == 0)
+                        if (placed.Count() == 0)
                         {
 
                             FirstCourseID = Course;
@@ -141,13 +141,13 @@ namespace PridaVik.Controllers
           public List<string> ScheduleCheck(string ScheduleType, string theID, int ScheduleProjectID)
           {
               List<string> list = new List<string>();
-              string SchoolName = "";
-              var asc = from a in db.Entities
+              string SemesterName = "";
+              var semesters = from a in db.Entities
                         where a.ParentID == ScheduleProjectID && a.Type == "CourseScheduleSemester"
                         select a;
-              if(asc.Count()>0)
+              if(semesters.Count()>0)
               {
-                  SchoolName = asc.First().Name;
+                  SemesterName = semesters.First().Name;
               }
               string sql = "";
               switch (ScheduleType)
@@ -164,8 +164,8 @@ namespace PridaVik.Controllers
                       break;
               }
 
-              List<DynamicInt> aint = db.ExecuteStoreQuery<DynamicInt>(sql).ToList();
-              int scheduleCount = aint.First().Int1;
+              List<DynamicInt> placedCounts = db.ExecuteStoreQuery<DynamicInt>(sql).ToList();
+              int scheduleCount = placedCounts.First().Int1;
         
               switch (ScheduleType)
               {
@@ -180,11 +180,11 @@ namespace PridaVik.Controllers
                       sql = "select sum(case name when '80' then 1 else 2 end) as Int1 from entities where parentid=" + ToIdList(theID) + " and type='WeekClassHour'";
                       break;
               }
-              List<DynamicInt> aint2 = db.ExecuteStoreQuery<DynamicInt>(sql, SchoolName ?? "").ToList();
-              string s2 = "green";
-              if (scheduleCount < aint2.First().Int1) s2 = "black";
-              else if (scheduleCount > aint2.First().Int1) s2 = "red";
-              list.Add("<font color=" + s2 + "><b>总课时：" + scheduleCount + "/" + aint2.First().Int1 + "</b></font>");
+              List<DynamicInt> plannedCounts = db.ExecuteStoreQuery<DynamicInt>(sql, SemesterName ?? "").ToList();
+              string totalColor = "green";
+              if (scheduleCount < plannedCounts.First().Int1) totalColor = "black";
+              else if (scheduleCount > plannedCounts.First().Int1) totalColor = "red";
+              list.Add("<font color=" + totalColor + "><b>总课时：" + scheduleCount + "/" + plannedCounts.First().Int1 + "</b></font>");
 
               switch (ScheduleType)
               {
@@ -199,35 +199,35 @@ namespace PridaVik.Controllers
                       sql = "select parentid as id,name,count(*) as Int1 from entities where parentid=" + ToIdList(theID) + " and type='WeekClassHour' group by parentid,name order by parentid";
                       break;
               }
-              List<DynamicInt> aint3 = db.ExecuteStoreQuery<DynamicInt>(sql, SchoolName ?? "").ToList();
-              string s1="";
+              List<DynamicInt> plannedPerCourse = db.ExecuteStoreQuery<DynamicInt>(sql, SemesterName ?? "").ToList();
+              string lastOrgName="";
               int branch = 1;
 
-              foreach (DynamicInt a  in aint3)
+              foreach (DynamicInt a  in plannedPerCourse)
               {
                   string OrgName ="";
                   if (ScheduleType != "TeacherSchedule") OrgName=EC.GetOrgName(Convert.ToString(a.ID));
                      
                   else OrgName=EC.getEntity(EC.getEntity(EC.getEntity(a.ID).ParentID).ParentID).Name+EC.GetOrgName(Convert.ToString(a.ID));
 
-                  int ip = GetHourCount(a.ID, a.Name, ScheduleProjectID);
-                  string s = "green";
-                  if (ip < a.Int1) s = "black";
-                  else if (ip > a.Int1) s = "red";
-                  string x = "";
-                  if (s1 == OrgName)
+                  int hourCount = GetHourCount(a.ID, a.Name, ScheduleProjectID);
+                  string color = "green";
+                  if (hourCount < a.Int1) color = "black";
+                  else if (hourCount > a.Int1) color = "red";
+                  string prefix = "";
+                  if (lastOrgName == OrgName)
                   {
-                      list.Add("<font color=" + s + ">" + EC.GetOrgName(a.Name) + " " + GetHourCount(a.ID, a.Name, ScheduleProjectID) + "/" + a.Int1 + "</font>&nbsp");
+                      list.Add("<font color=" + color + ">" + EC.GetOrgName(a.Name) + " " + GetHourCount(a.ID, a.Name, ScheduleProjectID) + "/" + a.Int1 + "</font>&nbsp");
                   }
                   else
                   {
                       if (branch == 3) branch = 1;
-                      if (branch == 1) x = " ";
+                      if (branch == 1) prefix = " ";
                       branch++;
                   
-                      list.Add(x+"<font color=" + s + "><b>>" + OrgName + "： </b>" + EC.GetOrgName(a.Name) + " " + GetHourCount(a.ID, a.Name, ScheduleProjectID) + "/" + a.Int1 + "</font>&nbsp");
+                      list.Add(prefix+"<font color=" + color + "><b>>" + OrgName + "： </b>" + EC.GetOrgName(a.Name) + " " + GetHourCount(a.ID, a.Name, ScheduleProjectID) + "/" + a.Int1 + "</font>&nbsp");
                   }
-                  s1 = OrgName;
+                  lastOrgName = OrgName;
               }
 
               return list;
@@ -270,11 +270,11 @@ namespace PridaVik.Controllers
          {
              SetClassID(CourseID);
 
-             var asd = from sd in db.ScheduleDatas
+             var classHours = from sd in db.ScheduleDatas
                        where sd.ClassID== ClassID
                        &&sd.TeacherID==ScheduleProjectID
                        select sd;
-             List<ScheduleData> item = asd.ToList();
+             List<ScheduleData> item = classHours.ToList();
              foreach (ScheduleData one in item)
              {
 
@@ -317,16 +317,16 @@ namespace PridaVik.Controllers
          public ActionResult ViewClassScheduleByClassID(int ClassID)
 
          {
-             var ascc = from a in db.ScheduleDatas
+             var classHours = from a in db.ScheduleDatas
                         where a.ClassID == ClassID
                         select a;
-             if (ascc.Count() > 0)
+             if (classHours.Count() > 0)
              {
-                 var ascc1 = from a in db.ScheduleDatas
+                 var latestFirst = from a in db.ScheduleDatas
                              where a.ClassID == ClassID
                              orderby a.TeacherID descending
                              select a;
-                 return RedirectToAction("ViewClassSchedule", new { CourseID = ascc1.First().CourseID, ScheduleProjectID = ascc1.First().TeacherID });
+                 return RedirectToAction("ViewClassSchedule", new { CourseID = latestFirst.First().CourseID, ScheduleProjectID = latestFirst.First().TeacherID });
              }
              else
                  return RedirectToAction("ViewClassSchedule", new { CourseID = 0, ScheduleProjectID = 0 });
@@ -336,10 +336,10 @@ namespace PridaVik.Controllers
         public ViewResult ViewCourseSchedule(int CourseID, int ScheduleProjectID)
         {
 
-            var tclist = from a in db.ScheduleDatas
+            var courseHours = from a in db.ScheduleDatas
                          where a.CourseID == CourseID&a.TeacherID==ScheduleProjectID
                          select a;
-            List<ScheduleData> item = tclist.ToList();
+            List<ScheduleData> item = courseHours.ToList();
             foreach (ScheduleData one in item)
             {
 
@@ -614,10 +614,10 @@ namespace PridaVik.Controllers
         public bool NoCourseInDay(int ScheduleProjectID,int CourseID,int i)
         {
 
-            int countStudents = (from aa in db.ScheduleDatas
+            int placedCount = (from aa in db.ScheduleDatas
                                  where aa.Day == i && aa.CourseID == CourseID && aa.TeacherID == ScheduleProjectID
                                  select aa).Count();
-            if (countStudents == 0)
+            if (placedCount == 0)
                 return true;
 
             return false;
@@ -630,18 +630,18 @@ namespace PridaVik.Controllers
 
             if (j < 10)
             {
-                int countStudents = (from aa in db.ScheduleDatas
+                int placedCount = (from aa in db.ScheduleDatas
                                      where aa.Day == i && aa.Hour<10 && aa.CourseID == CourseID && aa.TeacherID == ScheduleProjectID
                                      select aa).Count();
-                if (countStudents == 0)
+                if (placedCount == 0)
                     return true;
             }
             if (j > 10)
             {
-                int countStudents = (from aa in db.ScheduleDatas
+                int placedCount = (from aa in db.ScheduleDatas
                                      where aa.Day == i && aa.Hour>10 && aa.CourseID == CourseID && aa.TeacherID == ScheduleProjectID
                                      select aa).Count();
-                if (countStudents == 0)
+                if (placedCount == 0)
                     return true;
             }
             return false;
