@@ -217,7 +217,7 @@ namespace PridaVik.Controllers
                   string prefix = "";
                   if (lastOrgName == OrgName)
                   {
-                      list.Add("<font color=" + color + ">" + EC.GetOrgName(a.Name) + " " + GetHourCount(a.ID, a.Name, ScheduleProjectID) + "/" + a.Int1 + "</font>&nbsp");
+                      list.Add("<font color=" + color + ">" + EC.GetOrgName(a.Name) + " " + hourCount + "/" + a.Int1 + "</font>&nbsp");
                   }
                   else
                   {
@@ -225,7 +225,7 @@ namespace PridaVik.Controllers
                       if (branch == 1) prefix = " ";
                       branch++;
                   
-                      list.Add(prefix+"<font color=" + color + "><b>>" + OrgName + "： </b>" + EC.GetOrgName(a.Name) + " " + GetHourCount(a.ID, a.Name, ScheduleProjectID) + "/" + a.Int1 + "</font>&nbsp");
+                      list.Add(prefix+"<font color=" + color + "><b>>" + OrgName + "： </b>" + EC.GetOrgName(a.Name) + " " + hourCount + "/" + a.Int1 + "</font>&nbsp");
                   }
                   lastOrgName = OrgName;
               }
